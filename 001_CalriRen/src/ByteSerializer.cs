@@ -1,0 +1,51 @@
+using System.Runtime.InteropServices;
+
+namespace CalriRen;
+
+/// <summary>
+/// Copies blittable or marshalable structs to and from raw bytes through a temporary unmanaged
+/// buffer sized by Marshal.SizeOf.
+/// </summary>
+public class ByteSerializer
+{
+    public static T Deserialize<T>(byte[] bytes) where T : struct
+    {
+        int size = Marshal.SizeOf<T>();
+        IntPtr intPtr = Marshal.AllocHGlobal(size);
+        // Reads exactly SizeOf<T> bytes from the start of the array, so the array must be at least
+        // that long or Marshal.Copy throws.
+        Marshal.Copy(bytes, 0, intPtr, size);
+        T? nullable = Marshal.PtrToStructure(intPtr, typeof(T)) as T?;
+        Marshal.FreeHGlobal(intPtr);
+        if (!nullable.HasValue)
+        {
+            throw new Exception();
+        }
+
+        return nullable.Value;
+    }
+
+    public static byte[] Serialize<T>(T obj) where T : struct
+    {
+        int size = Marshal.SizeOf(obj);
+        byte[] bytes = new byte[size];
+        IntPtr structureBytesPtr = Marshal.AllocHGlobal(size);
+        Marshal.StructureToPtr(obj, structureBytesPtr, fDeleteOld: true);
+        Marshal.Copy(structureBytesPtr, bytes, 0, size);
+        Marshal.FreeHGlobal(structureBytesPtr);
+        return bytes;
+    }
+
+    /// <summary>
+    /// Writes the struct into an existing array at start; the caller must leave SizeOf(obj) bytes
+    /// free from that offset.
+    /// </summary>
+    public static void Serialize<T>(T obj, byte[] bytes, int start = 0) where T : struct
+    {
+        int size = Marshal.SizeOf(obj);
+        IntPtr intPtr = Marshal.AllocHGlobal(size);
+        Marshal.StructureToPtr(obj, intPtr, fDeleteOld: true);
+        Marshal.Copy(intPtr, bytes, start, size);
+        Marshal.FreeHGlobal(intPtr);
+    }
+}

@@ -1,0 +1,10 @@
+namespace StorageService.UICore.Models.Enum;
+
+/// <summary>
+/// Visual severity of a dialog.
+/// </summary>
+public enum DialogType
+{
+    Normal,
+    Warning
+}
