@@ -55,10 +55,10 @@ public class NPipeClient
     {
         try
         {
-            _logger?.Trace("NPipeClient connect async: " + _pipeName, purge: false);
+            _logger?.Trace("NPipeClient connect async: " + _pipeName, nelo: false);
             _pipeClient = new NamedPipeClientStream(_pipeName);
             await _pipeClient.ConnectAsync();
-            _logger?.Trace("NPipeClient connect success: " + _pipeName, purge: false);
+            _logger?.Trace("NPipeClient connect success: " + _pipeName, nelo: false);
             string message = _myName + "\0";
             byte[] nameBuffer = Encoding.Unicode.GetBytes(message);
             NCommHeader header = default(NCommHeader);
@@ -73,11 +73,11 @@ public class NPipeClient
             ByteSerializer.Serialize(nCommHeader, resBuffer);
             Array.Copy(nameBuffer, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), nCommHeader.BodySize);
             await _pipeClient.WriteAsync(resBuffer, 0, resBuffer.Length);
-            _logger?.Trace("NPipeClient send my name success: " + _pipeName + " / " + _myName, purge: false);
+            _logger?.Trace("NPipeClient send my name success: " + _pipeName + " / " + _myName, nelo: false);
         }
         catch (Exception ex)
         {
-            _logger?.Error("NPipeClient exception: " + ex.ToString(), purge: false);
+            _logger?.Error("NPipeClient exception: " + ex.ToString(), nelo: false);
         }
     }
 
@@ -87,10 +87,10 @@ public class NPipeClient
     /// </summary>
     public Task NotifyAsync(byte[] message)
     {
-        _logger?.Trace($"NPipeClient notify start ({message.Length} bytes)", purge: false);
+        _logger?.Trace($"NPipeClient notify start ({message.Length} bytes)", nelo: false);
         if (_pipeClient == null || !_pipeClient.IsConnected)
         {
-            _logger?.Error("NPipeClient notify fail: not connected", purge: false);
+            _logger?.Error("NPipeClient notify fail: not connected", nelo: false);
             return Task.CompletedTask;
         }
 
@@ -112,7 +112,7 @@ public class NPipeClient
         }
         catch (Exception ex)
         {
-            _logger?.Error("NPipeClient notify fail: " + ex.ToString(), purge: false);
+            _logger?.Error("NPipeClient notify fail: " + ex.ToString(), nelo: false);
             return Task.FromException(ex);
         }
     }
@@ -123,10 +123,10 @@ public class NPipeClient
     /// </summary>
     public async Task<byte[]?> QueryAndGetResultAsync(byte[] message)
     {
-        _logger?.Trace($"NPipeClient query and get result async start ({message.Length} bytes)", purge: false);
+        _logger?.Trace($"NPipeClient query and get result async start ({message.Length} bytes)", nelo: false);
         if (_pipeClient == null || !_pipeClient.IsConnected)
         {
-            _logger?.Error("NPipeClient query and get result async fail: not connected", purge: false);
+            _logger?.Error("NPipeClient query and get result async fail: not connected", nelo: false);
             return null;
         }
 
@@ -142,12 +142,12 @@ public class NPipeClient
                 int n = await _pipeClient.ReadAsync(headerBuffer, headerRead, headerBuffer.Length - headerRead);
                 if (n == 0)
                 {
-                    _logger?.Trace("NPipeClient query ended (server closed cleanly)", purge: false);
+                    _logger?.Trace("NPipeClient query ended (server closed cleanly)", nelo: false);
                     return null;
                 }
                 headerRead += n;
             }
-            _logger?.Trace("NPipeClient query and get result read header", purge: false);
+            _logger?.Trace("NPipeClient query and get result read header", nelo: false);
             NCommHeader header = ByteSerializer.Deserialize<NCommHeader>(headerBuffer);
             int bodySize = (int)header.BodySize;
             // Reads the body in chunks of up to 80 KB until BodySize bytes arrive; a body size of
@@ -160,32 +160,32 @@ public class NPipeClient
                 int n = await _pipeClient.ReadAsync(chunkBuffer, 0, toRead);
                 if (n == 0)
                 {
-                    _logger?.Trace("NPipeClient query ended mid-body (server closed)", purge: false);
+                    _logger?.Trace("NPipeClient query ended mid-body (server closed)", nelo: false);
                     return null;
                 }
                 bodyStream.Write(chunkBuffer, 0, n);
             }
-            _logger?.Trace($"NPipeClient query and get result read message ({header.BodySize} bytes)", purge: false);
+            _logger?.Trace($"NPipeClient query and get result read message ({header.BodySize} bytes)", nelo: false);
             return bodyStream.ToArray();
         }
         catch (EndOfStreamException)
         {
-            _logger?.Trace("NPipeClient query aborted (server disconnected mid-query)", purge: false);
+            _logger?.Trace("NPipeClient query aborted (server disconnected mid-query)", nelo: false);
             return null;
         }
         catch (IOException ex) when (ex.HResult == -2147024787)
         {
-            _logger?.Trace($"NPipeClient query aborted (pipe broken) hresult=0x{ex.HResult:X8}", purge: false);
+            _logger?.Trace($"NPipeClient query aborted (pipe broken) hresult=0x{ex.HResult:X8}", nelo: false);
             return null;
         }
         catch (OperationCanceledException)
         {
-            _logger?.Trace("NPipeClient query cancelled", purge: false);
+            _logger?.Trace("NPipeClient query cancelled", nelo: false);
             return null;
         }
         catch (Exception ex)
         {
-            _logger?.Error($"NPipeClient QueryAndGetResultAsync exception: {ex}", purge: false);
+            _logger?.Error($"NPipeClient QueryAndGetResultAsync exception: {ex}", nelo: false);
             return null;
         }
     }

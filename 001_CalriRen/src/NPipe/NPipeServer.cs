@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
-using NPipe.Message;
 using CalriRen;
 using CalriRen.NLogger;
 

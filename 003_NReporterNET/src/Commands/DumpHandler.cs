@@ -78,8 +78,7 @@ namespace NReporter.NET.Commands
                 await logger.InfoAsync("Dump", "Step 2: Compress completed");
 
                 await logger.InfoAsync("Dump", "Step 3: Uploading...");
-                // Only this app name, in any letter case, selects the HTTPS dump endpoint.
-                var uploader = new WNeloUploader(uploadSecure: payload.App.Equals("dalsanix_kor", StringComparison.OrdinalIgnoreCase));
+                var uploader = new WNeloUploader();
                 var uploadCtx = new UploadContext
                 {
                     AppName = payload.App,
@@ -104,8 +103,6 @@ namespace NReporter.NET.Commands
             }
             finally
             {
-                // The uploader also deletes the zip, so this second delete usually finds nothing,
-                // which DeleteAsync treats as success.
                 await FileHelper.DeleteAsync(tmpDir, logger);
                 await FileHelper.DeleteAsync(tmpZip, logger);
             }

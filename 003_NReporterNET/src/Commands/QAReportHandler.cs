@@ -65,9 +65,7 @@ namespace NReporter.NET.Commands
                 await logger.InfoAsync("QAReport", "Step 2: Compress completed");
 
                 await logger.InfoAsync("QAReport", "Step 3: Uploading...");
-                // Only this app name, in any letter case, selects secure upload, which affects
-                // only the dump URL.
-                var uploader = new WNeloUploader(uploadSecure: payload.App.Equals("dalsanix_kor", StringComparison.OrdinalIgnoreCase));
+                var uploader = new WNeloUploader();
                 var uploadCtx = new UploadContext
                 {
                     AppName = payload.App,

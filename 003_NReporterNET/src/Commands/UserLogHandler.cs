@@ -68,7 +68,7 @@ namespace NReporter.NET.Commands
                 await logger.InfoAsync("UserLog", "Step 2: Compress completed");
 
                 await logger.InfoAsync("UserLog", "Step 3: Uploading...");
-                var uploader = new WNeloUploader(uploadSecure: payload.App.Equals("dalsanix_kor", StringComparison.OrdinalIgnoreCase));
+                var uploader = new WNeloUploader();
                 var uploadCtx = new UploadContext
                 {
                     AppName = payload.App,

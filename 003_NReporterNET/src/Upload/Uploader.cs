@@ -22,7 +22,7 @@ namespace NReporter.NET.Upload
     /// <summary>
     /// WNelo 서버 업로더
     /// </summary>
-    public class WNeloUploader
+    public class Uploader
     {
         #region [UPLOAD INFOS]
         private const string WNeloBaseReportUrl = "https://report.example/{0}/rest/report";
@@ -44,12 +44,12 @@ namespace NReporter.NET.Upload
         private readonly bool _uploadSecure;
 
         /// <summary>
-        /// WNeloUploader 생성
+        /// Uploader 생성
         /// </summary>
         /// <param name="httpClient">HttpClient (null이면 생성)</param>
         /// <param name="uploadSecure">보안 업로드 (HTTPS)</param>
         /// <param name="dumpBaseUrl">Dump 업로드 Base URL (권장: Dump 파일 호스팅 서버)</param>
-        public WNeloUploader(HttpClient? httpClient = null, bool uploadSecure = false, string? dumpBaseUrl = null)
+        public Uploader(HttpClient? httpClient = null, bool uploadSecure = false, string? dumpBaseUrl = null)
         {
             // When none is passed, the client is created with the default timeout, so large
             // uploads may take a long time.
@@ -177,5 +177,15 @@ namespace NReporter.NET.Upload
                 await FileHelper.DeleteAsync(filePath, logger);
             }
         }
+    }
+
+    /// <summary>
+    /// WNelo API 응답
+    /// </summary>
+    public class WNeloApiResponse
+    {
+        public string? Code { get; set; }
+        public string? Message { get; set; }
+        public string? FileUrl { get; set; }
     }
 }
