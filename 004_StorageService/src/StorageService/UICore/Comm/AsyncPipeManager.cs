@@ -57,7 +57,7 @@ namespace StorageService.UICore.Comm
             return Notify(buffer);
         }
 
-        public Task Notify<TDetail>(string action, TDetail detail)
+        public Task Notify<TDetail>(string action, TDetail? detail = null)
             where TDetail : class
         {
             var message = new PipeMessageModel { Action = action, Detail = detail };
@@ -95,7 +95,7 @@ namespace StorageService.UICore.Comm
             return JsonSerializer.Deserialize<PipeMessageModel>(result, options);
         }
 
-        public async Task<TDetail?> QueryAndGetResult<TDetail>(string action, TDetail detail)
+        public async Task<TDetail?> QueryAndGetResult<TDetail>(string action, TDetail? detail = null)
             where TDetail : class
         {
             var model = new PipeMessageModel

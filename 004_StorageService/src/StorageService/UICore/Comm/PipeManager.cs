@@ -89,7 +89,7 @@ namespace StorageService.UICore.Comm
             return null;
         }
 
-        public TDetail? QueryAndGetResult<TDetail>(string action, TDetail detail)
+        public TDetail? QueryAndGetResult<TDetail>(string action, TDetail? detail = null)
             where TDetail : class
         {
             var model = new PipeMessageModel

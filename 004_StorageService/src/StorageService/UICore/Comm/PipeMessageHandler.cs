@@ -216,7 +216,7 @@ public class PipeMessageHandler : INPipeMessageHandler
             Application.Current.Dispatcher.BeginInvoke(() =>
             {
                 // The brand is fixed to ZENDAVO here, whatever ProductUtil reports.
-                _ = Ioc.Default.GetRequiredService<IWindowService>().ShowOnboardWindow(Brand.ZENDAVO);
+                Ioc.Default.GetRequiredService<IWindowService>().ShowOnboardWindow(Brand.ZENDAVO);
             });
         }
         else if (receiveMessage?.Action == PipeActionString.GetUpgradeStatus && receiveMessage.Detail != null)

@@ -42,7 +42,7 @@ public interface IDialogService {
 
     void ShowUpdateAlert(ErrorRedIconConfirmDialogViewModel viewModel, Window? parent = null);
     void NavigateProxySettingType(string type);
-    (bool, string, string) ShowAuthenticationDlg(string username = "", string password = "", Window? parent = null);
+    (bool OK, string Id, string Password) ShowAuthenticationDlg(string username = "", string password = "", Window? parent = null);
     /// <summary>
     /// An owner handle of zero means no native owner window is set.
     /// </summary>

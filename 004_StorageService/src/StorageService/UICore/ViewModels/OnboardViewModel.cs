@@ -6,7 +6,6 @@ using StorageService.UICore.Common;
 using StorageService.UICore.Models.Enum;
 using StorageService.UICore.Services;
 using StorageService.UICore.Services.Interface;
-using StorageService.UICore.Tools;
 using StorageService.UICore.ViewModels.Settings;
 using System;
 using System.ComponentModel;

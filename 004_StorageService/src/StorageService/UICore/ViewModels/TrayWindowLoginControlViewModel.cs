@@ -7,11 +7,8 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using CalriRen.NLogger;
-using StorageService.UICore.Helpers;
 using StorageService.UICore.Models;
-using StorageService.UICore.Services.Implementation;
 using StorageService.UICore.Services.Interface;
-using static StorageService.UICore.Views.GeneralAlertDlg;
 
 namespace StorageService.UICore.ViewModels
 {

@@ -25,7 +25,7 @@ public partial class TrayWindowViewModel : ObservableObject
     {
         // Deferred through the dispatcher so the hide runs after the deactivation event finishes,
         // and so the command can be raised from any thread.
-        App.Current.Dispatcher.BeginInvoke(() =>
+        Application.Current.Dispatcher.BeginInvoke(() =>
         {
             var window = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.DataContext == this);
             window?.Hide();
@@ -39,7 +39,7 @@ public partial class TrayWindowViewModel : ObservableObject
 
     public void ShowTrayWindow(TrayWindowModel tray)
     {
-        App.Current.Dispatcher.BeginInvoke(() =>
+        Application.Current.Dispatcher.BeginInvoke(() =>
         {
             var window = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.DataContext == this);
             if (window != null)
@@ -68,7 +68,7 @@ public partial class TrayWindowViewModel : ObservableObject
 
         WeakReferenceMessenger.Default.Register<AccountDataModel>(this, (r, m) =>
         {
-            App.Current.Dispatcher.BeginInvoke(() =>
+            Application.Current.Dispatcher.BeginInvoke(() =>
             {
                 // An empty email means signed out and switches back to the sign-in view; any other
                 // value shows the main view.

@@ -88,7 +88,7 @@ namespace StorageService.UICore.ViewModels.SyncError
         {
             // The clear is queued on the dispatcher, while the pipe request goes out at once, so
             // replies are also queued and run after the clear.
-            App.Current.Dispatcher.InvokeAsync(() =>
+            Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 ClearSyncConflictList();
             });
@@ -109,7 +109,7 @@ namespace StorageService.UICore.ViewModels.SyncError
                 {
                     // Each item is added on the UI thread at Loaded priority, so the list grows
                     // one row per dispatch without holding up rendering.
-                    App.Current.Dispatcher.InvokeAsync(() =>
+                    Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         if (_syncConflictExisted.Contains(item.Key))
                         {

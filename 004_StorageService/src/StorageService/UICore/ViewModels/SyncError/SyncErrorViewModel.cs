@@ -5,8 +5,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
 using StorageService.UICore.Models;
 using StorageService.UICore.Services;
-using StorageService.UICore.Enums;
-using StorageService.UICore.Helpers;
 
 namespace StorageService.UICore.ViewModels.SyncError
 {

@@ -85,7 +85,7 @@ namespace StorageService.UICore.ViewModels.SyncOff
         {
             // Messages can arrive off the UI thread, and the bound collection must only be changed
             // on the dispatcher.
-            App.Current.Dispatcher.BeginInvoke(new Action(() =>
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 // 判定ガード
                 if (offItem.FolderLocal == string.Empty || offItem.FolderRemote == string.Empty || offItem.BlockSyncCause == string.Empty)
@@ -120,7 +120,7 @@ namespace StorageService.UICore.ViewModels.SyncOff
         /// </summary>
         private void OnLoginStatusChanged(object recipient, LoginStatus loginStatus)
         {
-            App.Current.Dispatcher.BeginInvoke(new Action(() =>
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 AutoOffSync11ListItems.Clear();
             }), Array.Empty<object>());

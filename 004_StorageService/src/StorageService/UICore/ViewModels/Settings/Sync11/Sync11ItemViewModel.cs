@@ -6,10 +6,8 @@ using CalriRen.NLogger;
 using StorageService.UICore.Common;
 using StorageService.UICore.Models.Enum;
 using StorageService.UICore.Services;
-using StorageService.UICore.Services.Implementation;
 using StorageService.UICore.Services.Interface;
 using StorageService.UICore.ViewModels.Settings.Sync11;
-using static StorageService.UICore.Services.UIExceptionMGT.UIExceptionManagement;
 
 namespace StorageService.UICore.ViewModels.Settings.Sync11
 {
