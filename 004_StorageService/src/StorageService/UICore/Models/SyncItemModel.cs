@@ -14,17 +14,17 @@ namespace StorageService.UICore.Models
     public static class SyncStatusExtensions
     {
         /// <summary>
-        /// Retry is named separately because it lies outside the Download..ReparseUpdate range but
+        /// Retry is named separately because it lies outside the Syncing..ConflictProcessing range but
         /// still counts as Syncing; anything outside every range, such as Unknown, falls to
         /// Initial.
         /// </summary>
         public static SyncPhase ToPhase(this SyncStatus status) => status switch
         {
-            >= SyncStatus.Accept and <= SyncStatus.NonSync => SyncPhase.Pending,
-            >= SyncStatus.Download and <= SyncStatus.ReparseUpdate or SyncStatus.Retry => SyncPhase.Syncing,
-            >= SyncStatus.UpdateDone and <= SyncStatus.RefreshCompleted => SyncPhase.Done,
-            >= SyncStatus.Canceling and <= SyncStatus.QCanceled => SyncPhase.Canceled,
-            >= SyncStatus.SystemFail and <= SyncStatus.ConflictFail => SyncPhase.Failed,
+            >= SyncStatus.Pending and <= SyncStatus.PendingConflictProcessing => SyncPhase.Pending,
+            >= SyncStatus.Syncing and <= SyncStatus.ConflictProcessing or SyncStatus.Retry => SyncPhase.Syncing,
+            >= SyncStatus.Done and <= SyncStatus.DoneConflictProcessing => SyncPhase.Done,
+            >= SyncStatus.Canceled and <= SyncStatus.CanceledConflictProcessing => SyncPhase.Canceled,
+            >= SyncStatus.Failed and <= SyncStatus.FailedConflictProcessing => SyncPhase.Failed,
             _ => SyncPhase.Initial,
         };
     }
@@ -190,9 +190,9 @@ namespace StorageService.UICore.Models
             {
                 return this.SyncStatus switch
                 {
-                    SyncStatus.Retry or >= SyncStatus.Download and <= SyncStatus.ReparseUpdate => 0, // 동기화 중
-                    >= SyncStatus.Accept and <= SyncStatus.NonSync => 1,                           // 대기 중
-                    >= SyncStatus.Canceling and <= SyncStatus.QCanceled => 2,                      // 중지 중, 중지됨
+                    SyncStatus.Retry or >= SyncStatus.Syncing and <= SyncStatus.ConflictProcessing => 0, // 동기화 중
+                    >= SyncStatus.Pending and <= SyncStatus.PendingConflictProcessing => 1,                           // 대기 중
+                    >= SyncStatus.Canceled and <= SyncStatus.CanceledConflictProcessing => 2,                      // 중지 중, 중지됨
                     SyncStatus.Unknown => 4,
                     _ => 3                                                                         // 완료, 오류
                 };

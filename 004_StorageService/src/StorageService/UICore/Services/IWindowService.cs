@@ -31,7 +31,7 @@ public interface IWindowService {
     /// <summary>
     /// The default brand is NCS when the caller passes none.
     /// </summary>
-    void ShowOnboardWindow(Brand brand = Brand.NCS);
+    void ShowOnboardWindow(Brand brand = Brand.ZENDAVO);
 
     void ShowCAPWindow(bool show = true);
 

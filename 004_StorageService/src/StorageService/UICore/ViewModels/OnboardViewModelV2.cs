@@ -94,8 +94,8 @@ namespace StorageService.UICore.ViewModels
         {
             // NCS is checked before NW, and anything else maps to "lw". The next line returns an
             // empty path unless one of the three brands matches.
-            string brandName = ProductUtil.IsNCS() ? "ncs" : ProductUtil.IsNW() ? "nw" : "lw";
-            return ProductUtil.IsNCS() || ProductUtil.IsNW() || ProductUtil.IsLW() ? $"/Resources/Images/{brandName}_onboard_page1.svg" : "";
+            string brandName = ProductUtil.IsZENDAVO() ? "ncs" : ProductUtil.IsNW() ? "nw" : "lw";
+            return ProductUtil.IsZENDAVO() || ProductUtil.IsNW() || ProductUtil.IsLW() ? $"/Resources/Images/{brandName}_onboard_page1.svg" : "";
         }
     }
 }

@@ -5,14 +5,11 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Win32;
 using Models;
 using CalriRen.NLogger;
-using StorageService.UICore.Helpers;
 using StorageService.UICore.Models;
 using StorageService.UICore.Models.Messages;
 using StorageService.UICore.Services;
 using StorageService.UICore.Services.Interface;
-using StorageService.UICore.Services.Message;
 using StorageService.UICore.ViewModels.Settings;
-using StorageService.UICore.Views.WorksLog;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -24,7 +21,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using static StorageService.UICore.Helpers.GlobalException;
 
 namespace StorageService.UICore.ViewModels
 {
@@ -739,7 +735,7 @@ namespace StorageService.UICore.ViewModels
                         _loggerService?.Trace("Skip sync item update which status is pending");
                         return;
                     }
-                    else if (sync.UpdateOnly == true && find.SyncStatus < SyncStatus.UploadPreparing)
+                    else if (sync.UpdateOnly == true && find.SyncStatus < SyncStatus.PendingUpload)
                     {
                         _loggerService?.Trace($"Skip sync item update, pre sync status: {find.SyncStatus}");
                         return;

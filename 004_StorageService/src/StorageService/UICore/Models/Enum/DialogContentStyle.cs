@@ -8,5 +8,6 @@ public enum DialogContentStyle
     UseContentOnly,
     UseContentOnlyWithButlleted,
     UseContentAndHyperlink,
-    UseContentWithButlletedAndHyperLink
+    UseContentWithButlletedAndHyperLink,
+    DataObjectUsingGray800
 }

@@ -11,7 +11,6 @@ using CommunityToolkit.Mvvm.Input;
 using StorageService.UICore.Properties;
 using StorageService.UICore.Services;
 using StorageService.UICore.Services.Interface;
-using StorageService.UICore.Enums;
 
 namespace StorageService.UICore.ViewModels.SyncError
 {
@@ -116,7 +115,7 @@ namespace StorageService.UICore.ViewModels.SyncError
         private void OnSyncStatusReceived(object recipient, SyncStatusModel message)
         {
             // 当状态变为Fail或IDLE时重新获取失败列表
-            if (message.Status == SyncStatusTotal.Fail || message.Status == SyncStatusTotal.IDLE)
+            if (message.Status == SyncStatusTotal.Fail || message.Status == SyncStatusTotal.Done)
             {
                 GetSyncFailList();
             }
