@@ -18,4 +18,14 @@ namespace StorageService.UICore.Models.Settings
     {
         public List<FaqLinkItem> Items { get; set; }
     }
+
+    /// <summary>
+    /// One FAQ entry: QuestionKey is a resource key for the question text, Url the page it opens.
+    /// </summary>
+    public class FaqLinkItem
+    {
+        public string Id { get; set; } = string.Empty;
+        public string QuestionKey { get; set; } = string.Empty;
+        public string Url { get; set; } = string.Empty;
+    }
 }
