@@ -134,8 +134,8 @@ namespace StorageService.UICore.ViewModels.Settings
                 }
 
                 _dialogService?.NavigateProxySettingType(nameof(ProxySettingsType.NoneSetting));
-                _dialogService?.Alert(Resources.hybrid_proxy_Initialization, string.Empty, _settingParent, isError: true);
-                _dialogService?.Alert(LocalizedString.GetString(nameof(Resources.hybrid_proxy_rerun)), string.Empty, _settingParent, isError: false);
+                _dialogService?.Alert(Resources.hybrid_proxy_Initialization, string.Empty, _settingParent, hasCloseButton: true);
+                _dialogService?.Alert(LocalizedString.GetString(nameof(Resources.hybrid_proxy_rerun)), string.Empty, _settingParent, hasCloseButton: false);
                 // The flag tells the pipe whether the proxy being torn down is the system proxy.
                 _pipeService?.DisConnectProxy(ProxySetting.UseSystemProxy);
                 return;
@@ -161,7 +161,7 @@ namespace StorageService.UICore.ViewModels.Settings
             //本システムと手動設定は同時に行わない
             if (ProxySetting.UseManualProxy)
             {
-                _dialogService?.Alert(Resources.hybrid_proxy_duplicate_setting, string.Empty, _settingParent, isError: true);
+                _dialogService?.Alert(Resources.hybrid_proxy_duplicate_setting, string.Empty, _settingParent, hasCloseButton: true);
                 IsSystemProxyChecked = false;
                 IsManualProxyChecked = true;
                 return;
@@ -189,7 +189,7 @@ namespace StorageService.UICore.ViewModels.Settings
             //本システムと手動設定は同時に行わない
             if (ProxySetting.UseSystemProxy)
             {
-                _dialogService?.Alert(Resources.hybrid_proxy_duplicate_setting, string.Empty, _settingParent, isError: true);
+                _dialogService?.Alert(Resources.hybrid_proxy_duplicate_setting, string.Empty, _settingParent, hasCloseButton: true);
                 IsSystemProxyChecked = true;
                 IsManualProxyChecked = false;
                 return;
@@ -239,7 +239,7 @@ namespace StorageService.UICore.ViewModels.Settings
                         var iError = useInputAuthInfo;
                         if (iError)
                         {
-                            _dialogService?.Alert(Resources.hybrid_proxy_failuserpass_title, Resources.hybrid_proxy_failuserpass, _settingParent, isError: true);
+                            _dialogService?.Alert(Resources.hybrid_proxy_failuserpass_title, Resources.hybrid_proxy_failuserpass, _settingParent, hasCloseButton: true);
                             IsNotUseProxyChecked = true;
                             IsSystemProxyChecked = false;
                             IsManualProxyChecked = false;
@@ -266,7 +266,7 @@ namespace StorageService.UICore.ViewModels.Settings
                     }
                     else if (result == nameof(ConnectProxyStatus.connect_failed))
                     {
-                        _dialogService?.Alert(Resources.hybrid_proxy_failproxyserver_title, Resources.hybrid_proxy_failproxyserver, _settingParent, isError: true);
+                        _dialogService?.Alert(Resources.hybrid_proxy_failproxyserver_title, Resources.hybrid_proxy_failproxyserver, _settingParent, hasCloseButton: true);
 
                         // Any failure falls back to the No proxy checks in the UI. The stored
                         // ProxySetting is left unchanged.
@@ -276,7 +276,7 @@ namespace StorageService.UICore.ViewModels.Settings
                     }
                     else if (result == nameof(ConnectProxyStatus.success))
                     {
-                        _dialogService?.Alert(LocalizedString.GetString(nameof(Resources.hybrid_proxy_rerun)), string.Empty, _settingParent, isError: false);
+                        _dialogService?.Alert(LocalizedString.GetString(nameof(Resources.hybrid_proxy_rerun)), string.Empty, _settingParent, hasCloseButton: false);
 
                         // Send message to Core for reregister proxy
                         _pipeService?.ApplyProxy();
