@@ -29,7 +29,7 @@ public interface IWindowService {
     Window GetSettingWindow();
     void ShowSyncErrorWindow();
     /// <summary>
-    /// The default brand is NCS when the caller passes none.
+    /// The default brand is ZENDAVO when the caller passes none.
     /// </summary>
     void ShowOnboardWindow(Brand brand = Brand.ZENDAVO);
 
