@@ -38,9 +38,10 @@ namespace CalriRen.NPipe
 
             while (true)
             {
+                NamedPipeServerStream? pipeServer = null;
                 try
                 {
-                    var pipeServer = new NamedPipeServerStream(
+                    pipeServer = new NamedPipeServerStream(
                         pipeName,
                         PipeDirection.InOut,
                         NamedPipeServerStream.MaxAllowedServerInstances,
@@ -54,6 +55,7 @@ namespace CalriRen.NPipe
                 catch (OperationCanceledException)
                 {
                     _logger?.Warning("NPipeServer operation canceled");
+                    pipeServer?.Dispose();
                     break;
                 }
                 catch (Exception ex)
@@ -171,6 +173,7 @@ namespace CalriRen.NPipe
                         // body 를 문자열로 해석
                         string receivedMessage = Encoding.Unicode.GetString(dataBuffer, 0, (int)header.BodySize);
                         receivedMessage = receivedMessage.TrimEnd('\0');
+                        _logger?.Trace($"NPipeServer hello from {receivedMessage}");
 
                         #endregion
                     }
