@@ -188,7 +188,7 @@ namespace StorageService.DalsaNix.Services
         /// <summary>
         /// The brand argument is ignored; OnboardWindowV2 is always shown.
         /// </summary>
-        public void ShowOnboardWindow(Brand brand = UICore.Models.Enum.Brand.ETC) {
+        public void ShowOnboardWindow(Brand brand = UICore.Models.Enum.Brand.ZENDAVO) {
             WindowUtility.ActivateOnTop(Ioc.Default.GetService<Views.Onboard.OnboardWindowV2>());
         }
 

@@ -14,17 +14,13 @@ using StorageService.UICore.Models.Enum;
 using StorageService.UICore.Models.Messages;
 using StorageService.UICore.Models.Settings;
 using StorageService.UICore.Services;
-using StorageService.UICore.ViewModels.OnBoard;
 using StorageService.DalsaNix.Views.ConditionalAccessPolicy;
 using StorageService.DalsaNix.Views.Dialogs;
 using StorageService.DalsaNix.Views.Notice;
-using StorageService.DalsaNix.Views.OnBoard.Steps;
 using StorageService.DalsaNix.Views.Progress;
 using StorageService.DalsaNix.Views.Settings;
 using StorageService.DalsaNix.Views.SyncOff;
 using StorageService.DalsaNix.Services;
-using StorageService.DalsaNix.Views.Settings.Preferences;
-using StorageService.DalsaNix.Views.Settings.Preferences.Page;
 using StorageService.DalsaNix.Views.Settings.Sync11;
 
 namespace StorageService.DalsaNix.Views
@@ -69,9 +65,9 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowOnboardWnd(object sender, RoutedEventArgs e)
         {
-            // The onboarding window opens with Brand.RENLARENWorks. The V2 button below uses
-            // Brand.CloudOutline, so brand-specific layout can be compared.
-            _windowService?.ShowOnboardWindow(Brand.RENLARENWorks);
+            // The onboarding window opens with Brand.NW. The V2 button below uses
+            // Brand.ZENDAVO, so brand-specific layout can be compared.
+            _windowService?.ShowOnboardWindow(Brand.NW);
         }
         
         private void ShowNoticeWnd(object sender, RoutedEventArgs e)
@@ -105,7 +101,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowMsgWtihContent(object sender, RoutedEventArgs e)
         {
-            var dlg = new BaseDialogViewModel(DialogStyle.YesOrNo);
+            var dlg = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk);
 
             dlg.TitleStr = "로그를 전송하시겠습니까?";
             dlg.ContentStr = "전송하는 로그에는 사용자 ID, 로컬 데이터 등이 포함되며, 오류 확인 즉시 파기합니다.";
@@ -121,7 +117,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowMsgNoContent(object sender, RoutedEventArgs e)
         {
-            var dlg = new BaseDialogViewModel(DialogStyle.BackCancel);
+            var dlg = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk);
 
             dlg.TitleStr = "프록시 설정이 변경되었습니다.\n변경된 설정을 적용하지 않고 나가시겠습니까?";
 
@@ -132,7 +128,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowDialogIconWithContentAndHyperlink(object sender, RoutedEventArgs e)
         {
-            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.YesOrNo, DialogContentStyle.ContentAndHyperlink);
+            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.UseBtnCancelOk, DialogContentStyle.UseContentAndHyperlink);
             dialogViewModel.SetTitle("로그 전송");
             dialogViewModel.SetContent(new List<string>
             {
@@ -140,16 +136,16 @@ namespace StorageService.DalsaNix.Views
                 " 로그 전송 후 반드시 고객센터를 통해 문의해주세요."
             });
             dialogViewModel.SetHyperlink("고객센터 문의하기", "https://support.example/home");
-            // The red-icon dialog with ContentAndHyperlink style shows the content lines followed
+            // The red-icon dialog with UseContentAndHyperlink style shows the content lines followed
             // by the link text, which opens the given address.
             _dialogService.ShowRedIconDialog(dialogViewModel, this);
         }
 
         private void ShowDialogIconWithContentOnly(object sender, RoutedEventArgs e)
         {
-            // DefaultStyle with a long title and one short content line checks how the title wraps
+            // UseContentOnly with a long title and one short content line checks how the title wraps
             // above minimal content.
-            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.YesOrNo, DialogContentStyle.DefaultStyle);
+            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.UseBtnCancelOk, DialogContentStyle.UseContentOnly);
             dialogViewModel.SetTitle("일정 시간 앱을 사용하지 않았거나, 비밀번호 변경등의 사유로 로그아웃 되었습니다.");
             dialogViewModel.SetContent(new List<string>
             {
@@ -162,7 +158,7 @@ namespace StorageService.DalsaNix.Views
         {
             // Bulleted style shows each list entry as its own bullet, so entries must not carry
             // their own bullet characters.
-            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.YesOrNo, DialogContentStyle.Bulleted);
+            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.UseBtnCancelOk, DialogContentStyle.UseContentOnlyWithButlleted);
             dialogViewModel.SetTitle("아래와 같은 사유로 사용자 계정이 로그아웃되었습니다.");
             dialogViewModel.SetContent(new List<string>
             {
@@ -173,7 +169,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowCommonDialogWithTitleBar(object sender, RoutedEventArgs e)
         {
-            var baseDlg = new BaseDialogViewModel(DialogStyle.YesOrNo);
+            var baseDlg = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk);
 
             baseDlg.TitleStr = "동기화 설정은 최대 20건까지 가능합니다.";
             baseDlg.ContentStr = "현재 동기화 설정 추가가 불가능합니다. \n1:1 폴더 동기화 목록에서 설정 내용을 확인하여 주십시오.";
@@ -185,7 +181,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowCommonMsgNoContent(object sender, RoutedEventArgs e)
         {
-            var baseDlg = new BaseDialogViewModel(DialogStyle.BackCancel);
+            var baseDlg = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk);
 
             baseDlg.TitleStr = "동기화 해제 및 1:1 폴더 동기화 목록에서 삭제되었습니다.";
 
@@ -194,7 +190,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowSyncSettingErrors(object sender, RoutedEventArgs e)
         {
-            var dialogViewModel = new SyncSettingsErrorDialogViewModel(DialogStyle.BackCancel);
+            var dialogViewModel = new SyncSettingsErrorDialogViewModel(DialogStyle.UseBtnCancelOk);
             dialogViewModel.SetTitle("연결이 해제되었습니다.");
             // First and second content blocks sit above the longer explanatory text set by
             // SetBelowContent.
@@ -339,7 +335,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowCommonDlg(object sender, RoutedEventArgs e)
         {
-            var baseDlg = new BaseDialogViewModel(DialogStyle.YesOrNo);
+            var baseDlg = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk);
 
             baseDlg.TitleStr = "Test Show Common With Title Bar Dlg";
             baseDlg.ContentStr = "현재 동기화 설정 추가가 불가능합니다. \n1:1 폴더 동기화 목록에서 설정 내용을 확인하여 주십시오.";
@@ -351,7 +347,7 @@ namespace StorageService.DalsaNix.Views
         }
         private void ShowModelessCommonDlg(object sender, RoutedEventArgs e)
         {
-            var baseDlg = new BaseDialogViewModel(DialogStyle.YesOrNo);
+            var baseDlg = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk);
 
             baseDlg.TitleStr = "Test Show Common Dlg";
             baseDlg.ContentStr = "현재 동기화 설정 추가가 불가능합니다. \n1:1 폴더 동기화 목록에서 설정 내용을 확인하여 주십시오.";
@@ -364,7 +360,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowModelessErrorIconDlg(object sender, RoutedEventArgs e)
         {
-            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.YesOrNo, DialogContentStyle.Bulleted);
+            var dialogViewModel = new ErrorRedIconConfirmDialogViewModel(DialogStyle.UseBtnCancelOk, DialogContentStyle.UseContentOnlyWithButlleted);
             dialogViewModel.SetTitle("아래와 같은 사유로 사용자 계정이 로그아웃되었습니다.");
             dialogViewModel.SetContent(new List<string>
             {
@@ -378,7 +374,7 @@ namespace StorageService.DalsaNix.Views
 
         private void ShowModelessSyncSettingErrDlg(object sender, RoutedEventArgs e)
         {
-            var dialogViewModel = new SyncSettingsErrorDialogViewModel(DialogStyle.BackCancel);
+            var dialogViewModel = new SyncSettingsErrorDialogViewModel(DialogStyle.UseBtnCancelOk);
             dialogViewModel.SetTitle("연결이 해제되었습니다.");
             dialogViewModel.SetFirstContent(new ObservableCollection<string>
             {
@@ -447,7 +443,7 @@ namespace StorageService.DalsaNix.Views
         {
             // This is the same onboarding window as ShowOnboardWnd but opened with a different
             // brand value.
-            _windowService?.ShowOnboardWindow(Brand.CloudOutline);
+            _windowService?.ShowOnboardWindow(Brand.ZENDAVO);
         }
     }
 }

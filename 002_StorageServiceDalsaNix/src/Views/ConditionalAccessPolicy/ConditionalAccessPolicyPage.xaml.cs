@@ -5,7 +5,6 @@ using StorageService.UICore;
 using StorageService.UICore.Models;
 using StorageService.UICore.Services;
 using StorageService.UICore.ViewModels;
-using StorageService.UICore.Views;
 using StorageService.DalsaNix.Views.Dialogs;
 
 namespace StorageService.DalsaNix.Views.ConditionalAccessPolicy;

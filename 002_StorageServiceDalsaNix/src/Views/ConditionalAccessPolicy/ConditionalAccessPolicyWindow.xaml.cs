@@ -2,7 +2,6 @@ using System.Windows;
 
 using CommunityToolkit.Mvvm.DependencyInjection;
 using StorageService.UICore.Services;
-using StorageService.UICore.Views;
 using StorageService.DalsaNix.Views.Dialogs;
 using StorageService.DalsaNix.Views.Notice;
 

@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
 using StorageService.UICore.ViewModels;
-using StorageService.DalsaNix.Models.Messages;
+using Models.Messages;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

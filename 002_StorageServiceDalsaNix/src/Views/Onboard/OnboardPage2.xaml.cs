@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
 using StorageService.UICore.Services;
 using StorageService.UICore.ViewModels;
-using StorageService.DalsaNix.Models.Messages;
+using Models.Messages;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using StorageService.UICore.Services;
 using StorageService.UICore.ViewModels;
 using StorageService.UICore.ViewModels.Settings;
-using StorageService.DalsaNix.Models.Messages;
+using Models.Messages;
 using StorageService.DalsaNix.Views.Progress;
 using System.Windows;
 
@@ -56,12 +56,12 @@ namespace StorageService.DalsaNix.Views.Onboard
         {
             // A missing service counts as not signed in.
             bool isLogin = Ioc.Default.GetService<UICore.Models.AppStateModel>()?.IsLogin == true;
-            // Settings open on the Folder page only when signed in and passing the access policy
+            // Settings open on the folder sync page only when signed in and passing the access policy
             // check.
             bool isPassConditionalAccess = Ioc.Default.GetService<ConditionalAccessPolicyViewModel>()?.CheckConditionalAccessPolicy() == true;
             if (isLogin && isPassConditionalAccess)
             {
-                Ioc.Default.GetRequiredService<UICore.Services.IWindowService>()?.ShowSettingsWindow(SettingsViewModel.SettingsPageIndex.Folder);
+                Ioc.Default.GetRequiredService<UICore.Services.IWindowService>()?.ShowSettingsWindow(SettingsViewModel.SettingsPageIndex.SyncSetting);
             }
             base.OnClosed(e);
         }

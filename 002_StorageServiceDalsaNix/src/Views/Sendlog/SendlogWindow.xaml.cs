@@ -64,11 +64,11 @@ namespace StorageService.DalsaNix.Views.Sendlog
         }
 
         /// <summary>
-        /// Any page value other than Log shows the info page.
+        /// Any page value other than Trace shows the info page.
         /// </summary>
         private void SetContentPage(SendlogType page)
         {
-            if (page == SendlogType.Log)
+            if (page == SendlogType.Trace)
             {
                 var tracePage = Ioc.Default.GetRequiredService<SendlogTracePage>();
                 navframe.Navigate(tracePage);

@@ -42,7 +42,7 @@ namespace StorageService.DalsaNix.Views.Settings
                 cbLanguage.Text = viewModel?.LanguageStr;
                 return;
             }
-            var newDia = new BaseDialogViewModel(DialogStyle.OneButton)
+            var newDia = new BaseDialogViewModel(DialogStyle.UseBtnOk)
             {
                 TitleStr = StorageService.UICore.Properties.Resources.alert_set_language,
             };

@@ -33,7 +33,7 @@ namespace StorageService.DalsaNix.Views.Settings
 
 
         /// <summary>
-        /// Picks the first page: Free users land on the information page, everyone else on basic
+        /// Picks the first page: Signed-out users land on the information page, everyone else on basic
         /// settings. Setting IsChecked raises Checked, which performs the navigation.
         /// </summary>
         private void InitSettingMenu()
@@ -41,7 +41,7 @@ namespace StorageService.DalsaNix.Views.Settings
             var viewModel = (SettingsViewModel)DataContext;
             _nagigateFromOutside = true;
 
-            if (viewModel.Status == SettingsViewModel.UserStatus.Free)
+            if (viewModel.Status == SettingsViewModel.UserStatus.Logout)
                 information.IsChecked = true;
             else
                 basicSetting.IsChecked = true;
@@ -183,10 +183,10 @@ namespace StorageService.DalsaNix.Views.Settings
 
             switch (page)
             {
-                case SettingsViewModel.SettingsPageIndex.Sync:
+                case SettingsViewModel.SettingsPageIndex.SyncSetting:
                     syncSetting.IsChecked = true;
                     break;
-                case SettingsViewModel.SettingsPageIndex.Notification:
+                case SettingsViewModel.SettingsPageIndex.FileNotification:
                     fileNotice.IsChecked = true;
                     break;
                 case SettingsViewModel.SettingsPageIndex.Connect:
@@ -200,7 +200,7 @@ namespace StorageService.DalsaNix.Views.Settings
                     viewModel?.Refresh();
                     information.IsChecked = true;
                     break;
-                case SettingsViewModel.SettingsPageIndex.FAQ:
+                case SettingsViewModel.SettingsPageIndex.FrequencyQuestion:
                     freQuestion.IsChecked = true;
                     break;
                 default:

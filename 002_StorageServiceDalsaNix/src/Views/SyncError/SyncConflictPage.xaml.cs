@@ -1,4 +1,3 @@
-using StorageService.UICore.Resources;
 using StorageService.UICore.ViewModels.SyncError;
 using System.Windows;
 using System.Windows.Controls;

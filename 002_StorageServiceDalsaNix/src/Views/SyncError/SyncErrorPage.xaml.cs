@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.DependencyInjection;
-using StorageService.UICore.Resources;
 using StorageService.UICore.ViewModels.SyncError;
 using System.Windows;
 using System.Windows.Controls;

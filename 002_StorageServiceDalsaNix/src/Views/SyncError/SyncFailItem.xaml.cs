@@ -1,4 +1,3 @@
-using StorageService.UICore.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
