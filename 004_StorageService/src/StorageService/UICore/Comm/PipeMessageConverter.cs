@@ -336,12 +336,11 @@ namespace StorageService.UICore.Comm
             }
             else if (action == "getDeviceId")
             {
-                // If "DeviceId" is absent the detail stays null. GetRawText keeps the JSON
-                // encoding, so a string id keeps its surrounding quotes.
+                // If "DeviceId" is absent the detail stays null.
                 var detail = root.GetProperty("detail");
                 if (detail.TryGetProperty("DeviceId", out var deviceId))
                 {
-                    model.Detail = deviceId.GetRawText();
+                    model.Detail = deviceId.GetString();
                 }
             }
             else
