@@ -22,4 +22,9 @@ public partial class TrayWindowView
         Left = workArea.Right - Width - 5d;
         Top = workArea.Bottom - Height - 5d;
     }
+
+    private void Window_Deactivated(object sender, EventArgs e)
+    {
+        (DataContext as TrayWindowViewModel)?.TrayWindowDeactivatedCommand.Execute(null);
+    }
 }
