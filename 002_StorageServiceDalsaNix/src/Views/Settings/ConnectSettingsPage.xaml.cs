@@ -42,7 +42,7 @@ namespace StorageService.DalsaNix.Views.Settings
                     NavigationUIVisibility = NavigationUIVisibility.Hidden,
                     Width = 462,
                     Height = 444,
-                    Source = new Uri("./Views/Settings/ConnectSettings/LandingPage.xaml", UriKind.Relative)
+                    Source = new Uri("./src/Views/Settings/LandingPage.xaml", UriKind.Relative)
                 };
             }
             switch (type)
