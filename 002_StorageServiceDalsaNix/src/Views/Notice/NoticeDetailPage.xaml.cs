@@ -124,6 +124,9 @@ namespace StorageService.DalsaNix.Views.Notice
                 // are left to the browser.
                 if (useProxy) webView.CoreWebView2.BasicAuthenticationRequested += CoreWebView2_BasicAuthenticationRequested;
                 webView.NavigationCompleted += WebView_NavigationCompleted;
+                // Bound only now: a Source set before EnsureCoreWebView2Async would start the
+                // browser without this environment, and that call would then throw.
+                webView.SetBinding(Microsoft.Web.WebView2.Wpf.WebView2.SourceProperty, nameof(NoticeViewModel.NoticeDetailContent));
             }
             catch (Exception ex)
             {
