@@ -236,7 +236,7 @@ namespace StorageService.DalsaNix.Views
         private void VirtualDrive(object sender, RoutedEventArgs e)
         {
             var window = App.Current.Services?.GetService<VirtualDriveWindows>();
-            window?.Show();
+            window?.ShowDialog();
         }
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

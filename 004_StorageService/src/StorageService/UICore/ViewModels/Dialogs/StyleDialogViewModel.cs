@@ -63,13 +63,12 @@ public partial class StyleDialogViewModel : BaseDialogViewModel
                     // lastStart + 1.
                     int lastStart = spantagEnd + ("</span>".Count() - 1);
 
-                    // Split on '=' then ':' picks the colour; with "color:#1A73E8;" it yields
-                    // "#1A73E8;" including the semicolon.
+                    // Split on '=' then ':' picks the colour; "color:#1A73E8;" yields "#1A73E8".
                     var csplit = colorstring.Split("=");
 
                     if (csplit.Count() >= 2)
                     {
-                        var colorstring2 = csplit[1].Trim('"').Split(":");
+                        var colorstring2 = csplit[1].Trim().Trim('"').Split(":");
 
                         if (colorstring2.Count() >= 2)
                         {
@@ -77,7 +76,7 @@ public partial class StyleDialogViewModel : BaseDialogViewModel
                             // counts as tagged.
                             if (colorstring2[0].Trim() == "color")
                             {
-                                strList.Add(new TextModel(deststr, colorstring2[1].Trim()));
+                                strList.Add(new TextModel(deststr, colorstring2[1].Trim().TrimEnd(';')));
                             }
 
                             if (lastStart < (text.Count() - 1))

@@ -104,7 +104,7 @@ public partial class Sync11ViewModel : BaseViewModel
                 // Only the opposite set is walked, so items already in the target state are left
                 // alone; each item is moved between the two sets so they stay disjoint and
                 // together cover the list.
-                foreach (var item in listUnCheckItems)
+                foreach (var item in listUnCheckItems.ToList())
                 {
                     item.IsChecked = value;
                     listCheckItems.Add(item);
@@ -114,7 +114,7 @@ public partial class Sync11ViewModel : BaseViewModel
             }
             else
             {
-                foreach (var item in listCheckItems)
+                foreach (var item in listCheckItems.ToList())
                 {
                     item.IsChecked = value;
                     listUnCheckItems.Add(item);
