@@ -89,7 +89,7 @@ public class Engine(string cloudFolder, string uiPipeName, ILoggerService logger
             case "getDeviceId":
                 return Reply(action, new JsonObject { ["DeviceId"] = Environment.MachineName });
             case "isExplorerActive":
-                return Reply(action, Sendlog(false));
+                return Reply(action, Sendlog());
             case "getInfoSetting" or "getUpgradeStatus":
                 var drive = new DriveInfo(Path.GetFullPath(cloudFolder));
                 return Reply(action, new JsonObject { ["FreeBytes"] = drive.AvailableFreeSpace, ["TotalBytes"] = drive.TotalSize, ["UsedBytes"] = drive.TotalSize - drive.AvailableFreeSpace, ["UpgradeStatus"] = false, ["DeviceId"] = Environment.MachineName, ["UsePrivateDrive"] = true });
@@ -243,7 +243,7 @@ public class Engine(string cloudFolder, string uiPipeName, ILoggerService logger
                 break;
             case "doSendlog":
                 // No log is uploaded here, so the send is reported as not done.
-                Push(action, Sendlog(false));
+                Push(action, Sendlog());
                 break;
         }
         return null;
@@ -271,7 +271,7 @@ public class Engine(string cloudFolder, string uiPipeName, ILoggerService logger
 
     private JsonObject TrayMenu() => new() { ["IsSyncStop"] = _paused, ["HaveActiveSyncFolder"] = _pairs.Any(p => (bool)p["valid"]!) };
 
-    private JsonObject Sendlog(bool sent) => new() { ["IsTrace"] = _trace, ["IsExplorerActive"] = Process.GetProcessesByName("explorer").Length > 0, ["SendSuccess"] = sent };
+    private JsonObject Sendlog() => new() { ["IsTrace"] = _trace, ["IsExplorerActive"] = Process.GetProcessesByName("explorer").Length > 0, ["SendSuccess"] = false };
 
     private void UseProxy(string use)
     {
