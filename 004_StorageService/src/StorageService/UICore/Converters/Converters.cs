@@ -25,7 +25,7 @@ namespace StorageService.UICore.Converters
                 case FileType.Emptyfile: return $"/Resources/Icons/FileType/emptyfile.png";
                 case FileType.Etc: return $"/Resources/Icons/FileType/etc.png";
                 case FileType.Excel: return $"/Resources/Icons/FileType/excel.png";
-                case FileType.Exe: return $"/Resources/Icons/FileType/excel.png";
+                case FileType.Exe: return $"/Resources/Icons/FileType/exe.png";
                 case FileType.Flash: return $"/Resources/Icons/FileType/fl.png";
                 case FileType.Gul: return $"/Resources/Icons/FileType/gul.png";
                 case FileType.Hangul: return $"/Resources/Icons/FileType/hangul.png";

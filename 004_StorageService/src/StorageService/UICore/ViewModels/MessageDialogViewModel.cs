@@ -71,7 +71,9 @@ namespace StorageService.UICore.ViewModels
                 ExecuteCallback($"{message.CancelCommandId},{message.OkCommandId}", key);
             });
 
-            var ownerHandle = new IntPtr(Convert.ToInt64(message.OwnerHwnd));
+            // An owner that is not a number, such as the model's default "", means no owner (0).
+            long.TryParse(message.OwnerHwnd, out var ownerHwnd);
+            var ownerHandle = new IntPtr(ownerHwnd);
             _dialogService.ShowMessageDlg(dialog, message.IsModal, ownerHandle);
         }
 

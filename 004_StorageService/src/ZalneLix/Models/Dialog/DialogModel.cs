@@ -40,7 +40,7 @@ namespace ZalneLix.Models.Dialog
         public string CancelCommandId { get; set; } = string.Empty;
         public int Style { get; set; } = 0;
         /// <summary>
-        /// Parsed with Convert.ToInt64, so it must hold a decimal number, not an empty string.
+        /// A decimal window handle; anything that does not parse, such as "", means no owner.
         /// </summary>
         public string OwnerHwnd { get; set; } = string.Empty;
         public bool IsModal { get; set; } = false;

@@ -29,6 +29,8 @@ namespace StorageService.UICore.ViewModels.Settings
         {
             IsDriveLogin = appState.IsLogin;
             WeakReferenceMessenger.Default.Register<LoginStatus>(this, HandleLoginStatusReceived);
+            // The engine's getUpgradeStatus push is applied as the answer to GetUpgradeInfo's query.
+            WeakReferenceMessenger.Default.Register<global::Models.InfoSettingModel>(this, (_, message) => ApplyUpgradeStatus(message.UpgradeStatus));
         }
 
         private void HandleLoginStatusReceived(object recipient, LoginStatus message)
@@ -254,19 +256,24 @@ namespace StorageService.UICore.ViewModels.Settings
                 // dispatcher, because bound properties are changed there.
                 bool upgradeStatus = _pipeService.GetUpgradeStatus();
 
-                Application.Current.Dispatcher.BeginInvoke(() =>
+                ApplyUpgradeStatus(upgradeStatus);
+            });
+        }
+
+        private void ApplyUpgradeStatus(bool upgradeStatus)
+        {
+            Application.Current.Dispatcher.BeginInvoke(() =>
+            {
+                UpgradeButtonStatus = upgradeStatus;
+                if (UpgradeButtonStatus)
                 {
-                    UpgradeButtonStatus = upgradeStatus;
-                    if (UpgradeButtonStatus)
-                    {
-                        UpdateStatusTextbox = Resources.hybrid_info_has_update;
-                    }
-                    else
-                    {
-                        UpdateStatusTextbox = Resources.IDS_NOTICE_VERSION;
-                    }
-                    LoadingUpgradeStatus = false;
-                });
+                    UpdateStatusTextbox = Resources.hybrid_info_has_update;
+                }
+                else
+                {
+                    UpdateStatusTextbox = Resources.IDS_NOTICE_VERSION;
+                }
+                LoadingUpgradeStatus = false;
             });
         }
 

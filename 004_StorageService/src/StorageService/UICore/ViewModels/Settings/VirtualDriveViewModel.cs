@@ -69,11 +69,11 @@ namespace StorageService.UICore.ViewModels.Settings
         {
             DriveAvailibleLetter = new ObservableCollection<string>();
             // A drive whose name contains the current letter is dropped from the used set, so the
-            // mounted drive's letter stays in the list. On an empty DriveLetter every name
-            // matches, so no drive counts as used.
+            // mounted drive's letter stays in the list. With no letter set, every drive counts as
+            // used.
             var availableLetters = new HashSet<char>(
                 DriveInfo.GetDrives()
-                    .Where(d => !d.Name.Contains(DriveLetter))
+                    .Where(d => DriveLetter.Length == 0 || !d.Name.Contains(DriveLetter))
                     .Select(d => d.Name[0])
             );
             var allLetters = "WXYZDEFGHIJKLMNOPQRSTUV".ToCharArray();
