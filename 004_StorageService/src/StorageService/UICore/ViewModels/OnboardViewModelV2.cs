@@ -92,7 +92,7 @@ namespace StorageService.UICore.ViewModels
 
         private static string GetOnboardImagePage1Path()
         {
-            // NCS is checked before NW, and anything else maps to "lw". The next line returns an
+            // ZENDAVO is checked before NW, and anything else maps to "lw". The next line returns an
             // empty path unless one of the three brands matches.
             string brandName = ProductUtil.IsZENDAVO() ? "ncs" : ProductUtil.IsNW() ? "nw" : "lw";
             return ProductUtil.IsZENDAVO() || ProductUtil.IsNW() || ProductUtil.IsLW() ? $"/Resources/Images/{brandName}_onboard_page1.svg" : "";
