@@ -63,12 +63,13 @@ public sealed class BehaviorCollection(DependencyObject owner) : Collection<Beha
 
 /// <summary>
 /// The attached property i:Interaction.Behaviors. XAML adds its items to the collection that
-/// GetBehaviors creates on first use.
+/// GetBehaviors creates on first use. It is registered under another name than the accessor's, as
+/// XAML would otherwise read the (still null) property directly instead of calling GetBehaviors.
 /// </summary>
 public static class Interaction
 {
     private static readonly DependencyProperty BehaviorsProperty =
-        DependencyProperty.RegisterAttached("Behaviors", typeof(BehaviorCollection), typeof(Interaction));
+        DependencyProperty.RegisterAttached("AttachedBehaviors", typeof(BehaviorCollection), typeof(Interaction));
 
     public static BehaviorCollection GetBehaviors(DependencyObject obj)
     {

@@ -11,6 +11,9 @@ public partial class TrayWindowLoginControlView : UserControl
     {
         InitializeComponent();
         DataContext = Ioc.Default.GetService<TrayWindowLoginControlViewModel>();
+        // The singleton view model's menu items go to the next view of this kind; a menu item can
+        // sit in one menu only, so this view's menu lets go of them once the view is gone.
+        Unloaded += (_, _) => TrayWindowContext.ItemsSource = null;
     }
 
     /// <summary>

@@ -77,6 +77,7 @@ namespace StorageService.UICore.Services
         public LoggerService()
         {
             _logFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppConfig.AppName + "\\Logs");
+            Directory.CreateDirectory(_logFolderPath);
             // Windows 11 still reports major version 10, so build 22000 and later is taken as 11.
             _windowsVersion = Environment.OSVersion.Version.Build >= 22000 ? 11 : 10;
 

@@ -58,6 +58,8 @@ namespace StorageService.UICore.ViewModels
             // Title and content may be resource keys; text that is not a key is shown as it is.
             dialog.TitleStr = Resources.ResourceManager.GetString(message.Title) ?? message.Title;
             dialog.ContentStr = Resources.ResourceManager.GetString(message.Content) ?? message.Content;
+            // The red-icon dialog shows its content list, not ContentStr.
+            (dialog as ErrorRedIconConfirmDialogViewModel)?.SetContent(new List<string> { dialog.ContentStr });
 
             dialog.ExtendedOkCommand = new RelayCommand(() =>
                 {

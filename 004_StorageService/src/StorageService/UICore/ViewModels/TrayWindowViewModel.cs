@@ -63,7 +63,7 @@ public partial class TrayWindowViewModel : ObservableObject
 
     public TrayWindowViewModel()
     {
-        // The sign-in view is the default until an account message with a non-empty email arrives.
+        // The sign-in view is the default until an account with a non-empty email is known.
         CurrentTemplate = (DataTemplate)Application.Current.Resources["TrayWindowLoginTemplate"];
 
         WeakReferenceMessenger.Default.Register<AccountDataModel>(this, (r, m) =>
@@ -87,5 +87,13 @@ public partial class TrayWindowViewModel : ObservableObject
                 }
             }, Array.Empty<object>());
         });
+
+        // The engine may have signed in before the registration above; the message handler stores
+        // the account before sending it, so a signed-in start opens on the main view.
+        if (appState.AccountData is { } account && account.Email != string.Empty)
+        {
+            CurrentTemplate = (DataTemplate)Application.Current.Resources["TrayWindowMainTemplate"];
+            vm.UpdateAccountData(account);
+        }
     }
 }
