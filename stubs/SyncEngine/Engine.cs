@@ -259,7 +259,7 @@ public class Engine(string cloudFolder, string uiPipeName, ILoggerService logger
         return message.ToJsonString();
     }
 
-    private void Push(string action, JsonNode? detail = null) => _pushes.Writer.TryWrite(Reply(action, detail));
+    public void Push(string action, JsonNode? detail = null) => _pushes.Writer.TryWrite(Reply(action, detail));
 
     private void SignIn(bool signedIn)
     {

@@ -1,6 +1,9 @@
 // Stand-in for the sync engine (a host program not in this repository): serves the pipe
 // NorthwindFilesMain for the app's UI and pushes to the UI's pipe NORTHWIND_FILES_UI; it syncs
 // nothing. Start it before the app: dotnet run --project stubs/SyncEngine -- <cloud folder>
+// Lines typed at its console are pushed to the UI as they are (README).
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using CalriRen.NPipe;
 using SyncEngine;
 
@@ -17,5 +20,22 @@ server.SetLogger(logger);
 server.RegisterMessageHandler(engine);
 logger.Information($"Stand-in sync engine: serving {Engine.PipeName}, cloud folder {Path.GetFullPath(args[0])}");
 engine.Start();
+// Each line typed here is pushed to the UI: an action, optionally a space and its detail as JSON.
+_ = Task.Run(() =>
+{
+    while (Console.ReadLine() is { } line)
+    {
+        var parts = line.Trim().Split(' ', 2);
+        if (parts[0] == "") continue;
+        try
+        {
+            engine.Push(parts[0], parts.Length > 1 ? JsonNode.Parse(parts[1]) : null);
+        }
+        catch (JsonException e)
+        {
+            logger.Error($"Not sent, the detail is not JSON: {e.Message}");
+        }
+    }
+});
 await server.Start(Engine.PipeName);
 return 0;
