@@ -30,7 +30,7 @@ public class ByteSerializer
         int size = Marshal.SizeOf(obj);
         byte[] bytes = new byte[size];
         IntPtr structureBytesPtr = Marshal.AllocHGlobal(size);
-        Marshal.StructureToPtr(obj, structureBytesPtr, fDeleteOld: true);
+        Marshal.StructureToPtr(obj, structureBytesPtr, fDeleteOld: false);
         Marshal.Copy(structureBytesPtr, bytes, 0, size);
         Marshal.FreeHGlobal(structureBytesPtr);
         return bytes;
@@ -44,7 +44,7 @@ public class ByteSerializer
     {
         int size = Marshal.SizeOf(obj);
         IntPtr intPtr = Marshal.AllocHGlobal(size);
-        Marshal.StructureToPtr(obj, intPtr, fDeleteOld: true);
+        Marshal.StructureToPtr(obj, intPtr, fDeleteOld: false);
         Marshal.Copy(intPtr, bytes, start, size);
         Marshal.FreeHGlobal(intPtr);
     }

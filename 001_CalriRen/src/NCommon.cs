@@ -177,8 +177,9 @@ public class NCommon
 
                 // Remainder as a fraction of the unit, rounded to hundredths; 100 means it rounds
                 // up to the next whole, 0 means it rounds down. For 1536 bytes,
-                // (2000*512+1024)/20480 is 50, so "1.5 KB" is printed.
-                long num3 = (2000 * num2 + num) / (20 * num);
+                // (2000*512+1024)/20480 is 50, so "1.5 KB" is printed. Decimal keeps the products
+                // of an EB remainder from overflowing.
+                long num3 = (long)((2000m * num2 + num) / (20m * num));
                 if (num3 == 100)
                 {
                     return $"{bytes / num + 1} {array[i]}";
@@ -234,7 +235,15 @@ public class NCommon
             byte[] data = BitConverter.GetBytes(value);
             ReadOnlySpan<byte> key = GeneralLibrary.StringToU8String(CryptographicLibrary.Base16_Encode(data));
             string text = GeneralLibrary.ReadINIString(path, "General", "Value");
-            byte[] data2 = CryptographicLibrary.Base64_Decode_AES_Decrypt(key, text);
+            byte[]? data2 = null;
+            try
+            {
+                data2 = CryptographicLibrary.Base64_Decode_AES_Decrypt(key, text);
+            }
+            catch
+            {
+            }
+
             string xml = GeneralLibrary.UnicodeBytesToString(data2);
             string xml2 = string.Empty;
             string xml3 = string.Empty;

@@ -61,6 +61,7 @@ namespace CalriRen.NPipe
                 catch (Exception ex)
                 {
                     _logger?.Error($"NPipeServer exception: {ex.ToString()}");
+                    pipeServer?.Dispose();
                 }
             }
         }

@@ -140,6 +140,27 @@ public sealed class LokiSinkTests : IDisposable
         await WaitUntil(() => PendingRows().Count == 0);
     }
 
+    [Fact]
+    public async Task A_database_from_before_created_at_gets_the_column_and_its_queued_batch_is_sent()
+    {
+        using (var connection = new SqliteConnection($"Data Source={_dbPath};Pooling=False"))
+        {
+            connection.Open();
+            using var cmd = connection.CreateCommand();
+            cmd.CommandText = """
+                CREATE TABLE pending_batches (id INTEGER PRIMARY KEY AUTOINCREMENT, payload TEXT NOT NULL,
+                    retry_count INTEGER NOT NULL DEFAULT 0, next_retry_at TEXT NOT NULL);
+                INSERT INTO pending_batches (payload, next_retry_at) VALUES ('[{"tenantId":"t","label":"l","message":"old"}]', '2000-01-01T00:00:00.0000000+00:00');
+                """;
+            cmd.ExecuteNonQuery();
+        }
+        Listen(HttpStatusCode.OK);
+        using var logger = CreateLogger();
+
+        Assert.Equal("old", NextBatch()[0].GetProperty("message").GetString());
+        await WaitUntil(() => PendingRows().Count == 0);
+    }
+
     public void Dispose()
     {
         _listener?.Close();

@@ -29,7 +29,7 @@ public class HttpLogShipper : ILogShipper, IDisposable
     {
         try
         {
-            var response = await _httpClient.PostAsJsonAsync(_endpoint, entries, s_jsonOptions, cancellationToken);
+            using var response = await _httpClient.PostAsJsonAsync(_endpoint, entries, s_jsonOptions, cancellationToken);
             return response.IsSuccessStatusCode;
         }
         catch (Exception)

@@ -63,11 +63,12 @@ public class SqliteRetryQueue : IRetryQueue, IDisposable
             """;
         cmd.ExecuteNonQuery();
 
-        // Migration: add created_at to existing databases that lack it
+        // Migration: add created_at to existing databases that lack it. ADD COLUMN takes only a
+        // constant default, so the rows already queued get the time of the migration.
         try
         {
             using var alterCmd = _connection.CreateCommand();
-            alterCmd.CommandText = "ALTER TABLE pending_batches ADD COLUMN created_at TEXT NOT NULL DEFAULT (strftime('%Y-%m-%dT%H:%M:%fZ', 'now'))";
+            alterCmd.CommandText = "ALTER TABLE pending_batches ADD COLUMN created_at TEXT NOT NULL DEFAULT ''; UPDATE pending_batches SET created_at = strftime('%Y-%m-%dT%H:%M:%fZ', 'now')";
             alterCmd.ExecuteNonQuery();
         }
         catch (SqliteException)
