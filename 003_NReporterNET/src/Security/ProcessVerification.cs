@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
-using System.Text.RegularExpressions;
 
 namespace NReporter.NET.Security;
 
@@ -157,7 +156,9 @@ public static class ProcessVerification
         // the result.
         WinVerifyTrust(IntPtr.Zero, ref actionGuid, ref winTrustData);
 
-        // Must run after both WinVerifyTrust calls, because the trust data points into this block.
+        // Must run after both WinVerifyTrust calls, because the trust data points into this block;
+        // DestroyStructure frees the native path string that StructureToPtr allocated.
+        Marshal.DestroyStructure<WINTRUST_FILE_INFO>(fileInfoPtr);
         Marshal.FreeHGlobal(fileInfoPtr);
 
         return result == 0;
@@ -173,10 +174,11 @@ public static class ProcessVerification
             var cert = X509Certificate.CreateFromSignedFile(filePath);
             var subject = cert.Subject;
 
-            // Takes the first O= in the subject; a quoted organization containing a comma is cut
-            // at the comma.
-            var match = Regex.Match(subject, @"O=([^,]+)");
-            return match.Success ? match.Groups[1].Value.Trim() : null;
+            // Takes the first O attribute (OID 2.5.4.10) of the parsed subject, so an "O=" inside
+            // another attribute's value is not taken for it.
+            var organization = new X500DistinguishedName(subject).EnumerateRelativeDistinguishedNames()
+                .FirstOrDefault(rdn => rdn.GetSingleElementType().Value == "2.5.4.10");
+            return organization?.GetSingleElementValue()?.Trim();
         }
         catch
         {

@@ -49,7 +49,7 @@ namespace NReporter.NET.Upload
         /// <param name="httpClient">HttpClient (null이면 생성)</param>
         /// <param name="uploadSecure">보안 업로드 (HTTPS)</param>
         /// <param name="dumpBaseUrl">Dump 업로드 Base URL (권장: Dump 파일 호스팅 서버)</param>
-        public Uploader(HttpClient? httpClient = null, bool uploadSecure = false, string? dumpBaseUrl = null)
+        public Uploader(HttpClient? httpClient = null, bool uploadSecure = true, string? dumpBaseUrl = null)
         {
             // When none is passed, the client is created with the default timeout, so large
             // uploads may take a long time.

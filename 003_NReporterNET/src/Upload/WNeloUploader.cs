@@ -122,7 +122,7 @@ public class WNeloUploader
 
             // The upload URL requests writeMode=overWrite, so a file already at that path is
             // replaced rather than duplicated.
-            var response = await _httpClient.PutAsync(uploadUrl, content);
+            using var response = await _httpClient.PutAsync(uploadUrl, content);
 
             if (response.IsSuccessStatusCode)
             {
@@ -148,10 +148,10 @@ public class WNeloUploader
     {
         try
         {
-            var request = new HttpRequestMessage(HttpMethod.Head, downloadUrl);
+            using var request = new HttpRequestMessage(HttpMethod.Head, downloadUrl);
             // The 5-second limit covers only this probe; the PUT uses the client's own timeout.
             using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
-            var response = await _httpClient.SendAsync(request, cts.Token);
+            using var response = await _httpClient.SendAsync(request, cts.Token);
             // Any non-2xx answer, including a server error, is read as "does not exist".
             return response.IsSuccessStatusCode;
         }
@@ -187,9 +187,8 @@ public class WNeloUploader
         // name lowercased.
         var filePath = $"{appNameLowercase}/{reportTypePath}/{resourceName}";
 
-        // Values are inserted without URL encoding, so names holding '&', '?' or spaces change the
-        // query.
-        var uploadUrl = $"{baseUrl}/{filePath}?resourceName={resourceName}&writeMode=overWrite";
+        // The query value is URL-encoded, so names holding '&', '+' or spaces keep their name.
+        var uploadUrl = $"{baseUrl}/{filePath}?resourceName={Uri.EscapeDataString(resourceName)}&writeMode=overWrite";
         var downloadUrl = $"{baseUrl}/{filePath}/download.api";
 
         return (uploadUrl, downloadUrl);

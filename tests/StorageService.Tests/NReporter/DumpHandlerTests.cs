@@ -73,6 +73,18 @@ public sealed class DumpHandlerTests : IDisposable
         Assert.Equal([Path.Combine(_appData.Path, "DalsaNix(KOR)")], Directory.GetFileSystemEntries(_appData.Path));
     }
 
+    [Fact]
+    public async Task Dump_of_an_exe_whose_name_holds_query_characters_is_put_under_its_own_resourceName()
+    {
+        WriteDump("crash.dmp", "MDMP....");
+        var payload = Dump();
+        payload.FileName = "R&D Tools+.exe";
+
+        Assert.Equal(0, await Run(payload));
+        var put = new Uri(_server.Requests.Single(r => r.Method == "PUT").Url);
+        Assert.Equal("dalsanix_kor_0.0.0_R&D Tools+.exe_0x1234_dmp.zip", System.Web.HttpUtility.ParseQueryString(put.Query)["resourceName"]);
+    }
+
     public void Dispose()
     {
         _server.Dispose();
