@@ -135,11 +135,14 @@ namespace StorageService.DalsaNix.Views.Notice
         }
 
         /// <summary>
-        /// Any basic authentication request is answered with the proxy credentials, including one
-        /// from a site.
+        /// Only the proxy's own challenge, whose Uri is the proxy server's, is answered with the proxy
+        /// credentials; one from a site is left to the browser.
         /// </summary>
         private void CoreWebView2_BasicAuthenticationRequested(object? sender, CoreWebView2BasicAuthenticationRequestedEventArgs e)
         {
+            if (!Uri.TryCreate(e.Uri, UriKind.Absolute, out var challenger)
+                || !Uri.TryCreate(_proxyService.GetProxyServer(), UriKind.Absolute, out var proxy)
+                || !string.Equals(challenger.Host, proxy.Host, StringComparison.OrdinalIgnoreCase)) return;
             //Username which is for proxy authentication
             e.Response.UserName = _proxyService.GetUsername();
             //Password which is for proxy authentication

@@ -126,9 +126,10 @@ namespace StorageService.DalsaNix.Views.Settings
                 return;
             }
 
-            // The FAQ page is never logged and does not clear the outside-navigation flag.
+            // The FAQ page is never logged; like the others it clears the outside-navigation flag.
             var newPage = Ioc.Default.GetRequiredService<FaqSetting>();
             pageContent.Navigate(newPage);
+            _nagigateFromOutside = false;
         }
 
         /// <summary>
