@@ -86,7 +86,7 @@ namespace Services.PipeService
             if (resultJson != null)
             {
                 // 解析 JSON 字符串
-                var document = JsonDocument.Parse(resultJson);
+                using var document = JsonDocument.Parse(resultJson);
 
                 // 创建模型并填充数据
                 var result = new ConnectProxyResultModel

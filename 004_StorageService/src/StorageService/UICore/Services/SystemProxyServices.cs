@@ -37,8 +37,8 @@ namespace StorageService.UICore.Services
                 if (confirm)
                 {
                     // Falls back to the proxy info sent with the message when the pipe returns
-                    // null.
-                    var task = Task.Run(async () => (await GetSystemProxyInfo()) ?? t);
+                    // null or the request fails.
+                    var task = Task.Run(async () => (await GetSystemProxyInfo()) ?? t).ContinueWith(r => r.IsCompletedSuccessfully ? r.Result : t);
                     // Reading Result blocks the UI thread until the pipe call finishes; the work
                     // runs on Task.Run so awaits inside it do not need the UI thread.
                     if (task.Result is { } systemInfo)
@@ -110,54 +110,50 @@ namespace StorageService.UICore.Services
             {
                 progressWnd = _dialogService?.ShowProgressDialog(true, null, settingParent);
             }
-            // Nothing happens when the pipe call faults or returns null: any progress dialog stays
-            // open and isWorking stays set.
+            // A faulted pipe call or a null result counts as connect_failed.
             Task.Run(() => _pipeService?.ConnectSystemProxy(username, password)).ContinueWith(t =>
             {
-                if (t.IsCompleted && t.Result != null)
+                string status = t.IsCompletedSuccessfully && t.Result != null ? t.Result.Status : "connect_failed";
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    if (isShowProgress)
                     {
-                        if (isShowProgress)
+                        _dialogService?.ShowProgressDialog(false, progressWnd);
+                    }
+                    if (status != "success")
+                    {
+                        // Auth failures during the silent first attempt show no alert and go
+                        // straight to the credential prompt.
+                        if (isShowProgress && status == "auth_failed")
                         {
-                            _dialogService?.ShowProgressDialog(false, progressWnd);
+                            _dialogService?.Alert(Resources.hybrid_proxy_failuserpass_title, Resources.hybrid_proxy_failuserpass, settingParent);
                         }
-                        string status = t.Result.Status;
-                        if (status != "success")
+                        else if (status == "connect_failed")
                         {
-                            // Auth failures during the silent first attempt show no alert and go
-                            // straight to the credential prompt.
-                            if (isShowProgress && status == "auth_failed")
-                            {
-                                _dialogService?.Alert(Resources.hybrid_proxy_failuserpass_title, Resources.hybrid_proxy_failuserpass, settingParent);
-                            }
-                            else if (status == "connect_failed")
-                            {
-                                _dialogService?.Alert(Resources.hybrid_proxy_failproxyserver_title, Resources.hybrid_proxy_failproxyserver, settingParent);
-                                isWorking = false;
-                                return;
-                            }
-                            // Every status other than success or connect_failed reprompts for
-                            // credentials and retries with progress shown.
-                            string userId = username ?? string.Empty;
-                            string userPassword = password ?? string.Empty;
-                            var result = _dialogService!.ShowAuthenticationDlg(userId, userPassword, settingParent);
-                            if (result.OK)
-                            {
-                                OnConnectSystemProxy(result.Id, result.Password);
-                            }
-                            else
-                            {
-                                ResetSystemProxy();
-                            }
+                            _dialogService?.Alert(Resources.hybrid_proxy_failproxyserver_title, Resources.hybrid_proxy_failproxyserver, settingParent);
+                            isWorking = false;
+                            return;
                         }
-                        else if (status == "success")
+                        // Every status other than success or connect_failed reprompts for
+                        // credentials and retries with progress shown.
+                        string userId = username ?? string.Empty;
+                        string userPassword = password ?? string.Empty;
+                        var result = _dialogService!.ShowAuthenticationDlg(userId, userPassword, settingParent);
+                        if (result.OK)
                         {
-                            _dialogService?.Alert(LocalizedString.GetString("hybrid_proxy_rerun"), "", settingParent, false);
-                            _pipeService?.ApplyProxy();
+                            OnConnectSystemProxy(result.Id, result.Password);
                         }
-                    }));
-                }
+                        else
+                        {
+                            ResetSystemProxy();
+                        }
+                    }
+                    else if (status == "success")
+                    {
+                        _dialogService?.Alert(LocalizedString.GetString("hybrid_proxy_rerun"), "", settingParent, false);
+                        _pipeService?.ApplyProxy();
+                    }
+                }));
             });
         }
         private void ResetSystemProxy()

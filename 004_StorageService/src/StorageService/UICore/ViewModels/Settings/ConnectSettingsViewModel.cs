@@ -219,7 +219,7 @@ namespace StorageService.UICore.ViewModels.Settings
                 var result = nameof(ConnectProxyStatus.connect_failed);
                 var useInputAuthInfo = false;
 
-                if (t.IsCompleted && t.Result != null)
+                if (t.IsCompletedSuccessfully && t.Result != null)
                 {
                     result = t.Result.Status;
                     useInputAuthInfo = t.Result.UseInputAuthInfo;

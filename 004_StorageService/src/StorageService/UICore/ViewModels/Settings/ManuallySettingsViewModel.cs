@@ -109,15 +109,15 @@ namespace StorageService.UICore.ViewModels.Settings
             get => port;
             set
             {
-                SetProperty(ref port, PortRegex().Replace(value, ""), true);
+                var digits = PortRegex().Replace(value, "");
 
-                // Truncation writes the field directly after SetProperty has already raised change
-                // and validation with the untruncated text. For example, "1234567" is stored as
-                // "12345", but bindings and validation saw "1234567".
-                if (port.Length > 5)
+                // Truncation comes before SetProperty, so change notification and validation see
+                // the stored text. For example, "1234567" is stored and shown as "12345".
+                if (digits.Length > 5)
                 {
-                    port = port.Substring(0, 5);
+                    digits = digits.Substring(0, 5);
                 }
+                SetProperty(ref port, digits, true);
 
                 IsCanSubmit = true;
                 
@@ -301,11 +301,10 @@ namespace StorageService.UICore.ViewModels.Settings
             // thread, so all UI work below is marshalled through the Dispatcher.
             Task.Run<string>(()=> _proxyPipeService?.ConnectManualProxy(Type, Server, Port, User, Pwd)).ContinueWith((t) =>
             {
-                // A null result, including when the pipe service is unavailable, is treated as a
-                // connection failure. If the task faulted, reading Result rethrows inside this
-                // continuation.
+                // A null result or a faulted task, including when the pipe service is unavailable,
+                // is treated as a connection failure.
                 string connectProxyResult = "connect_failed";
-                if (t.IsCompleted && t.Result is not null)
+                if (t.IsCompletedSuccessfully && t.Result is not null)
                 {
                     connectProxyResult = t.Result;
                 }
@@ -314,11 +313,13 @@ namespace StorageService.UICore.ViewModels.Settings
                 {
                     IsCanSubmit = true;
                     _dialogService?.ShowProgressDialog(false, popProgressWindow);
+                    // Each result clears both highlights first, so only the fields behind this
+                    // result's failure stay marked.
+                    BackgroundServerPort = Brushes.Transparent;
+                    BackgroundUserPassword = Brushes.Transparent;
                     // 鉴权失败时的处理。
                     if (connectProxyResult == "auth_failed")
                     {
-                        // The highlight brush is set only on failure. The constructor resets it to
-                        // transparent, and it is not cleared here on success.
                         BackgroundUserPassword = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#fff4f4"));
                         _dialogService?.Alert(Resources.hybrid_proxy_failuserpass_title, Resources.hybrid_proxy_failuserpass, _settingParent, true);
                         return;
