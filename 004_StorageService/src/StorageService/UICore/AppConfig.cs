@@ -50,7 +50,7 @@ namespace StorageService.UICore
                 _ => LogLevel.Information
             };
 
-            var regkey = Registry.CurrentUser.OpenSubKey(AppRegistryPath);
+            using var regkey = Registry.CurrentUser.OpenSubKey(AppRegistryPath);
             // The default 1033 is used when the key or value is missing; a value that is not a
             // DWORD makes the int cast throw.
             var lang = (int)(regkey?.GetValue("lang_id", 1033) ?? 1033);

@@ -19,9 +19,9 @@ namespace StorageService.UICore.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // ToLower uses the current culture. Under a Turkish culture, ".ICO" would become
-            // ".ıco" with a dotless i and miss its entry, ending up with the generic icon.
-            string? value_str = (value as string)?.ToLower();
+            // ToLowerInvariant ignores the current culture, so under a Turkish culture ".ICO"
+            // still becomes ".ico" rather than ".ıco" with a dotless i.
+            string? value_str = (value as string)?.ToLowerInvariant();
 
             // ContainsKey followed by the indexer looks the key up twice. The table is static and
             // never changed after it is built, so both lookups always agree.

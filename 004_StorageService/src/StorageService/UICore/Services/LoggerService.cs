@@ -90,7 +90,8 @@ namespace StorageService.UICore.Services
             _timezone = TZConvert.WindowsToIana(TimeZoneInfo.Local.Id);
             // The first launch for this user stores the current Unix milliseconds as "init"; later
             // launches read that value, so init_ts stays fixed across restarts.
-            _inittime = (string)Registry.GetValue("HKEY_CURRENT_USER\\" + AppConfig.AppRegistryPath, "init", "-1");
+            // A key that does not exist yet gives null, which counts as a first launch too.
+            _inittime = (string?)Registry.GetValue("HKEY_CURRENT_USER\\" + AppConfig.AppRegistryPath, "init", "-1") ?? "-1";
             if (_inittime == "-1")
             {
                 _inittime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString();
@@ -169,11 +170,12 @@ namespace StorageService.UICore.Services
         {
             _cts.Cancel();
             // Calling Add after this point throws, so any WriteLog or NLOGEvent call made after
-            // Dispose raises InvalidOperationException.
-            _logQueue.CompleteAdding();
+            // Dispose raises InvalidOperationException. The event sender writes its failures to
+            // the log queue, so it finishes before that queue is completed.
             _nlogEventQueue.CompleteAdding();
-            _logTask?.Wait();
             _nlogEventTask?.Wait();
+            _logQueue.CompleteAdding();
+            _logTask?.Wait();
             _cts.Dispose();
         }
 

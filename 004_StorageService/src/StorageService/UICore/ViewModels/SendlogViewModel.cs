@@ -336,12 +336,12 @@ namespace StorageService.UICore.ViewModels
         [RelayCommand]
         private void _ExecuteSendlog()
         {
+            // The busy flag is raised before Task.Run, so a second send issued before the task
+            // starts is already blocked by _IsSendingLog.
+            System.Threading.Interlocked.Exchange(ref _isSending, 1);
+
             Task.Run(() =>
             {
-                // The busy flag is raised inside the background task, not before Task.Run, so a
-                // second send issued before the task starts is not blocked by _IsSendingLog.
-                System.Threading.Interlocked.Exchange(ref _isSending, 1);
-
                 _pipeService.SendLog();
             });
         }

@@ -185,7 +185,7 @@ namespace StorageService.UICore.ViewModels
             _pipeService.PauseSync();
 
             //Clean Sync UI if pause sync
-            TotalSyncStatus = SyncStatusTotal.Paused;
+            UpdateTotalSyncStatus(SyncStatusTotal.Paused, _syncFailConflictCount);
             UpdateMenuItemByName(Properties.Resources.IDS_PAUSE_SYNC, false, Visibility.Collapsed);
             UpdateMenuItemByName(Properties.Resources.IDS_SYNC_NEWUI_CELL_STICKER_RESUME, true);
         }
@@ -205,7 +205,7 @@ namespace StorageService.UICore.ViewModels
             _pipeService.ResumeSync();
 
             //Clean Sync UI if pause sync
-            TotalSyncStatus = SyncStatusTotal.Syncing;
+            UpdateTotalSyncStatus(SyncStatusTotal.Syncing, _syncFailConflictCount);
             UpdateMenuItemByName(Properties.Resources.IDS_PAUSE_SYNC, true);
             UpdateMenuItemByName(Properties.Resources.IDS_SYNC_NEWUI_CELL_STICKER_RESUME, false, Visibility.Collapsed);
         }
@@ -658,7 +658,7 @@ namespace StorageService.UICore.ViewModels
             if (AccountData.Profile != string.Empty)
             {
                 // Profile Image
-                var accountDataModel = new HttpRequestMessage(HttpMethod.Get, AccountData.Profile);
+                using var accountDataModel = new HttpRequestMessage(HttpMethod.Get, AccountData.Profile);
                 // The account cookie is sent with the request, so the image request carries the
                 // account's cookie.
                 accountDataModel.Headers.Add("Cookie", AccountData.Cookie);
@@ -669,7 +669,7 @@ namespace StorageService.UICore.ViewModels
                     {
                         // This is a synchronous send, so the caller's thread waits until the image
                         // has downloaded.
-                        var response = _client.Send(accountDataModel);
+                        using var response = _client.Send(accountDataModel);
                         response.EnsureSuccessStatusCode();
 
                         var tempImage = new BitmapImage();
@@ -682,7 +682,7 @@ namespace StorageService.UICore.ViewModels
 
                         ProfileImage = tempImage;
                     }
-                    catch (HttpRequestException e)
+                    catch (Exception e)
                     {
                         _loggerService?.Error(e.Message);
 
@@ -1121,12 +1121,16 @@ namespace StorageService.UICore.ViewModels
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                // On disconnect the current IsSyncing value is saved and then cleared. On
-                // reconnect the saved value is restored.
+                // On disconnect the current IsSyncing value is saved and then cleared; a repeated
+                // disconnect keeps the value saved by the first. On reconnect the saved value is
+                // restored.
                 if (model.NetworkStatus == false)
                 {
+                    if (!_networkDisconnected)
+                    {
+                        _prevIsSyncing = IsSyncing;
+                    }
                     _networkDisconnected = true;
-                    _prevIsSyncing = IsSyncing;
                     IsSyncing = false;
                 }
                 else
