@@ -27,7 +27,7 @@ namespace StorageService.UICore.Converters
                 // The extension is taken before the disk check because the extension lookup still
                 // runs if that check throws. For "Report.PDF" this gives ".pdf". A name with no
                 // dot gives an empty string, which matches no key and so yields Etc.
-                string ext = Path.GetExtension(fileName).ToLower();
+                string ext = Path.GetExtension(fileName).ToLowerInvariant();
 
                 try
                 {
