@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Text.RegularExpressions;
 using StorageService.UICore.Models.Enum;
 using StorageService.UICore.Properties;
 
@@ -82,10 +81,9 @@ namespace StorageService.UICore.ViewModels.Dialogs
 
         public void setNecessaryData(string pcName, string remoteName, string cause)
         {
-            // "$A$" in the resource string is replaced by the name. The name itself is the regex
-            // replacement, so any "$" in it is read as a substitution token.
-            pcFileName = Regex.Replace(Resources.alert_lift_sync_2, "\\$A\\$", pcName);
-            remoteFileName = Regex.Replace(Resources.alert_lift_sync_3, "\\$A\\$", remoteName);
+            // "$A$" in the resource string is replaced by the name, taken as plain text.
+            pcFileName = Resources.alert_lift_sync_2.Replace("$A$", pcName);
+            remoteFileName = Resources.alert_lift_sync_3.Replace("$A$", remoteName);
             // Cause is appended after the resource text with one space.
             disableCause = string.Format("{0} {1}", Resources.alert_lift_sync_4, cause);
 

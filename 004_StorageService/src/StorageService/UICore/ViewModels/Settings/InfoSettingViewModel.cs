@@ -367,16 +367,15 @@ namespace StorageService.UICore.ViewModels.Settings
             AvailableDriveTextbox = "";
             TotalDriveTextbox = "";
             DriveTextbox = "";
-            // This flag is set before the worker starts and is cleared only on the UI thread after
-            // the fields are filled. Overlapping refreshes are skipped until then.
+            // This flag is set before the worker starts and is cleared only on the UI thread once
+            // the reply is handled. Overlapping refreshes are skipped until then.
             LoadingCloudStorageInfo = true;
             _isUnlimitedCapacityUser = false;
             _ = Task.Run(() =>
             {
                 var infoSetting = _pipeService.GetInfoSetting();
-                // When GetInfoSetting returns null, nothing is posted back to the UI thread.
-                // LoadingCloudStorageInfo then stays true, and every later Refresh returns early
-                // from this method.
+                // When GetInfoSetting returns null, the figures stay blank and only the loading
+                // flag is cleared, so a later Refresh asks again.
                 if (infoSetting != null)
                 {
                     Application.Current.Dispatcher.BeginInvoke(() =>
@@ -417,6 +416,10 @@ namespace StorageService.UICore.ViewModels.Settings
                         LoadingCloudStorageInfo = false;
                     });
                 }
+                else
+                {
+                    Application.Current.Dispatcher.BeginInvoke(() => { LoadingCloudStorageInfo = false; });
+                }
             });
         }
 
@@ -447,7 +450,7 @@ namespace StorageService.UICore.ViewModels.Settings
                 return;
             }
 
-            Stream licenseStream = resourceStream.Stream;
+            using Stream licenseStream = resourceStream.Stream;
 
             // The file always has the same name in the temp folder. It is deleted and written
             // again on each open, so the text matches the embedded resource.

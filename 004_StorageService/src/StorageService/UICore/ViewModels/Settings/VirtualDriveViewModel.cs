@@ -137,12 +137,12 @@ namespace StorageService.UICore.ViewModels.Settings
         }
 
         /// <summary>
-        /// Only the field that just changed is checked. Editing the letter back to its first value
-        /// disables Apply even if the name still differs, and the same holds the other way round.
+        /// Apply is enabled while either field differs from its first value, so editing one field
+        /// back does not disable Apply while the other still differs.
         /// </summary>
         partial void OnDriveLetterChanged(string oldValue, string newValue)
         {
-            if (newValue != null && !newValue.Equals(initDriveLettter))
+            if ((newValue != null && !newValue.Equals(initDriveLettter)) || DriveName != initDriveName)
             {
                 IsApplyEnable = true;
             }
@@ -153,7 +153,7 @@ namespace StorageService.UICore.ViewModels.Settings
         }
         partial void OnDriveNameChanged(string oldValue, string newValue)
         {
-            if (newValue != null && !newValue.Equals(initDriveName))
+            if ((newValue != null && !newValue.Equals(initDriveName)) || DriveLetter != initDriveLettter)
             {
                 IsApplyEnable = true;
             }

@@ -158,9 +158,9 @@ namespace StorageService.UICore.ViewModels.SyncError
             if (ds.Confirm(Properties.Resources.list_fail_crash_delete_all_alert, string.Empty, wnd) == true)
             {
                 _pipeService.RemoveAllSyncConflictList();
-                // The count is taken before the list is cleared, so it is the number of rows
-                // shown, not the server total.
-                WeakReferenceMessenger.Default.Send(new DeleteFailConflictItemModel() { DeleteCount = SyncConflictItemList.Count });
+                // Every conflict on the server is removed, so the count sent is the server total,
+                // taken before the list is cleared, not the number of rows shown.
+                WeakReferenceMessenger.Default.Send(new DeleteFailConflictItemModel() { DeleteCount = SyncConflictItemCount });
                 ClearSyncConflictList();
             }
         }

@@ -182,10 +182,12 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
             if (!errors.Any())
             {
                 // The pipe call is not awaited, so the list entry below is added before the server
-                // side confirms the pairing.
+                // side confirms the pairing. The paths are copied first, because ResetData below
+                // may clear them before the task runs.
+                string pathLocal = PathLocal, pathRemote = PathRemote;
                 Task.Run(() =>
                 {
-                    _pipeService.AddSyncItem(PathLocal, PathRemote);
+                    _pipeService.AddSyncItem(pathLocal, pathRemote);
                 });
                 var syncItem = new Sync11ItemViewModel(FolderLocal, PathLocal, FolderRemote, PathRemote, false, true, false, "");
                 sync11Main.AddSyncItem(syncItem);

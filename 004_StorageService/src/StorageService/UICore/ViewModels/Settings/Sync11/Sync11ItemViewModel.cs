@@ -184,7 +184,8 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
             // any dialog must be marshalled to the dispatcher.
             _ = Task.Run(() => _pipeService.ValidateServerPath(PathRemote)).ContinueWith(t =>
             {
-                var result = t.Result;
+                // A check that threw is shown as the common folder error.
+                var result = t.Exception == null ? t.Result : "alert_select_fld_commonerror";
                 // A null result means nothing is shown and the folder is not opened.
                 if (result == null)
                 {

@@ -78,12 +78,13 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
         {
             if (Sync11TreeFolderViewModel.SelectedNode != null && Sync11TreeFolderViewModel.SelectedNode.IsPlaceHolder)
             {
-                // The flag is cleared before the folder is created, so that closing the window
+                var folder = FolderTree.AddFolder(newFolderName);
+                // If creation fails, the dialog stays open and nothing is validated; the flag is
+                // kept, so a later Cancel or close still settles the placeholder.
+                if (folder == null) return;
+                // The flag is cleared once the folder is created, so that closing the window
                 // afterwards does not roll back the placeholder.
                 Sync11TreeFolderViewModel.LostFocusPlaceHolder = false;
-                var folder = FolderTree.AddFolder(newFolderName);
-                // If creation fails, the dialog stays open and nothing is validated.
-                if (folder == null) return;
             }
 
             var win = GetWindowDelegate?.Invoke();

@@ -63,11 +63,12 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
                 if (IsPlaceHolder) return;
                 
                 SetProperty(ref isExpanded, value);
-                // Children are loaded only on the first expand; later expands reuse ChildList.
+                // Children are loaded only on the first expand; later expands reuse ChildList. The
+                // flag is set first, so a load that fails can clear it again.
                 if (value && !isGetChildYet)
                 {
-                    GetSubDir();
                     isGetChildYet = true;
+                    GetSubDir();
                 }
             }
         }
@@ -157,80 +158,91 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
 
         private async Task GetSubDir()
         {
-            if (rootTree)
+            try
             {
-                // The root tree is fetched off the UI thread; the child lookup further down runs
-                // synchronously.
-                Sync11TreeViewNode treeModel = await Task.Run(() =>
+                if (rootTree)
                 {
-                    return (Sync11TreeViewNode)_pipeService.GetRootTree();
-                });
-
-                //Error
-                if (treeModel != null && treeModel is Sync11TreeViewNodeError)
-                {
-                    var errorModel = treeModel as Sync11TreeViewNodeError;
-                    if (!string.IsNullOrEmpty(errorModel?.ErrorMsg))
+                    // The root tree is fetched off the UI thread; the child lookup further down runs
+                    // synchronously.
+                    Sync11TreeViewNode treeModel = await Task.Run(() =>
                     {
-                        string localizeMsg = LocalizedString.GetString(errorModel?.ErrorMsg);
-                        OnError?.Invoke(localizeMsg);
+                        return (Sync11TreeViewNode)_pipeService.GetRootTree();
+                    });
+
+                    //Error
+                    if (treeModel != null && treeModel is Sync11TreeViewNodeError)
+                    {
+                        var errorModel = treeModel as Sync11TreeViewNodeError;
+                        if (!string.IsNullOrEmpty(errorModel?.ErrorMsg))
+                        {
+                            string localizeMsg = LocalizedString.GetString(errorModel?.ErrorMsg);
+                            OnError?.Invoke(localizeMsg);
+                        }
+                    }
+                    //Treenods are ready
+                    else if (treeModel != null)
+                    {
+                        FolderName = treeModel.folderNm;
+                        fullPath = treeModel.path;
+                        IsSelected = treeModel.isSelected;
+                        isHasChild = treeModel.hasChildNode;
+                        // The root's children arrive as raw JSON and are parsed by InitChild.
+                        ChildNodes = treeModel.childNodes.Value.GetRawText();
+
+                        InitChild(true);
+                        // StartPath is used once: after the first load it is cleared, so later loads
+                        // do not navigate again.
+                        if (!String.IsNullOrEmpty(StartPath))
+                        {
+                            NavigateToPath(StartPath);
+                            StartPath = String.Empty;
+                        }
+                        else if (ChildList.Count > 0 && String.Equals(ChildList[0].FolderName, Resources.COMMON_TITLE_MYDRIVE))
+                        {
+                            //auto expand mydrive node for first open
+                            ChildList[0].IsExpanded = true;
+                            ChildList[0].IsSelected = false;
+                            IsSelectedNode = false;
+                        }
+
+                    }
+
+                    // This fires whether the load succeeded, failed or returned null.
+                    OnLoadDone?.Invoke();
+                }
+
+                else if (isHasChild)
+                {
+                    //expand first time
+                    if (string.IsNullOrEmpty(ChildNodes))
+                    {
+                        // The service is asked only when no cached JSON exists for this node.
+                        var childrenName = _pipeService.GetChildrenFolderNames(fullPath);
+
+                        //If no child => update hasChild
+                        if (childrenName.Count == 0)
+                        {
+                            // An empty result clears the child flag, so AddChildrenFolderNames adds
+                            // nothing and NavigateToPath will not try to expand this node again.
+                            isHasChild = false;
+                        }
+
+                        AddChildrenFolderNames(childrenName);
+                    }
+                    //child already in json
+                    else
+                    {
+                        InitChild();
                     }
                 }
-                //Treenods are ready
-                else if (treeModel != null)
-                {
-                    FolderName = treeModel.folderNm;
-                    fullPath = treeModel.path;
-                    IsSelected = treeModel.isSelected;
-                    isHasChild = treeModel.hasChildNode;
-                    // The root's children arrive as raw JSON and are parsed by InitChild.
-                    ChildNodes = treeModel.childNodes.Value.GetRawText();
-
-                    InitChild(true);
-                    // StartPath is used once: after the first load it is cleared, so later loads
-                    // do not navigate again.
-                    if (!String.IsNullOrEmpty(StartPath))
-                    {
-                        NavigateToPath(StartPath);
-                        StartPath = String.Empty;
-                    }
-                    else if (ChildList.Count > 0 && String.Equals(ChildList[0].FolderName, Resources.COMMON_TITLE_MYDRIVE))
-                    {
-                        //auto expand mydrive node for first open
-                        ChildList[0].IsExpanded = true;
-                        ChildList[0].IsSelected = false;
-                        IsSelectedNode = false;
-                    }
-
-                }
-
-                // This fires whether the load succeeded, failed or returned null.
-                OnLoadDone?.Invoke();
             }
-
-            else if (isHasChild)
+            catch (Exception)
             {
-                //expand first time
-                if (string.IsNullOrEmpty(ChildNodes))
-                {
-                    // The service is asked only when no cached JSON exists for this node.
-                    var childrenName = _pipeService.GetChildrenFolderNames(fullPath);
-
-                    //If no child => update hasChild
-                    if (childrenName.Count == 0)
-                    {
-                        // An empty result clears the child flag, so AddChildrenFolderNames adds
-                        // nothing and NavigateToPath will not try to expand this node again.
-                        isHasChild = false;
-                    }
-
-                    AddChildrenFolderNames(childrenName);
-                }
-                //child already in json
-                else
-                {
-                    InitChild();
-                }
+                // A failed load is reported and leaves the node unloaded, so the next expand asks
+                // again.
+                isGetChildYet = false;
+                OnError?.Invoke(Resources.alert_select_fld_commonerror);
+                if (rootTree) OnLoadDone?.Invoke();
             }
         }
 

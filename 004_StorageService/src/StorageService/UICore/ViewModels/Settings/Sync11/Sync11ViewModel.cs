@@ -211,6 +211,8 @@ public partial class Sync11ViewModel : BaseViewModel
             var items = _pipeService.GetListItems();
             Application.Current.Dispatcher.BeginInvoke(() =>
             {
+                // An overlapping load may have filled the list meanwhile; it is not filled twice.
+                if (Sync11ListItems.Count != 0) return;
                 foreach (var item in items) Sync11ListItems.Add(item);
 
                 foreach (var item in Sync11ListItems)
