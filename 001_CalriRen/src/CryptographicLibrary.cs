@@ -38,8 +38,7 @@ public class CryptographicLibrary
         using MD5 mD = System.Security.Cryptography.MD5.Create();
         byte[] array = mD.ComputeHash(data);
         StringBuilder stringBuilder = new StringBuilder(array.Length * 2);
-        byte[] array2 = array;
-        foreach (byte b in array2)
+        foreach (byte b in array)
         {
             stringBuilder.Append(b.ToString("x2"));
         }

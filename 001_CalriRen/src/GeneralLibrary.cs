@@ -66,7 +66,7 @@ public class GeneralLibrary
             // Values longer than the buffer are truncated by GetPrivateProfileString; the return
             // count is not checked.
             StringBuilder stringBuilder = new StringBuilder(32768);
-            int privateProfileString = GetPrivateProfileString(appName, keyName, defaultValue, stringBuilder, 32768, fullPath);
+            GetPrivateProfileString(appName, keyName, defaultValue, stringBuilder, 32768, fullPath);
             return stringBuilder.ToString();
         }
         catch (Exception)

@@ -68,10 +68,9 @@ public class NPipeClient
             header.TimeMillisec = (ulong)DateTime.Now.Ticks;
             header.MessageType = MessageType.Hello;
             header.BodySize = (uint)nameBuffer.Length;
-            NCommHeader nCommHeader = header;
-            byte[] resBuffer = new byte[Marshal.SizeOf<NCommHeader>() + nCommHeader.BodySize];
-            ByteSerializer.Serialize(nCommHeader, resBuffer);
-            Array.Copy(nameBuffer, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), nCommHeader.BodySize);
+            byte[] resBuffer = new byte[Marshal.SizeOf<NCommHeader>() + header.BodySize];
+            ByteSerializer.Serialize(header, resBuffer);
+            Array.Copy(nameBuffer, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), header.BodySize);
             await _pipeClient.WriteAsync(resBuffer, 0, resBuffer.Length);
             _logger?.Trace("NPipeClient send my name success: " + _pipeName + " / " + _myName, nelo: false);
         }
@@ -100,10 +99,9 @@ public class NPipeClient
         header.TimeMillisec = (ulong)DateTime.Now.Ticks;
         header.MessageType = MessageType.Normal;
         header.BodySize = (uint)message.Length;
-        NCommHeader nCommHeader = header;
-        byte[] resBuffer = new byte[Marshal.SizeOf<NCommHeader>() + nCommHeader.BodySize];
-        ByteSerializer.Serialize(nCommHeader, resBuffer);
-        Array.Copy(message, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), nCommHeader.BodySize);
+        byte[] resBuffer = new byte[Marshal.SizeOf<NCommHeader>() + header.BodySize];
+        ByteSerializer.Serialize(header, resBuffer);
+        Array.Copy(message, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), header.BodySize);
         try
         {
             // Only errors thrown synchronously are caught here; faults during the asynchronous
