@@ -11,18 +11,18 @@ public class ByteSerializer
     public static T Deserialize<T>(byte[] bytes) where T : struct
     {
         int size = Marshal.SizeOf<T>();
-        IntPtr intPtr = Marshal.AllocHGlobal(size);
+        IntPtr buffer = Marshal.AllocHGlobal(size);
         // Reads exactly SizeOf<T> bytes from the start of the array, so the array must be at least
         // that long or Marshal.Copy throws.
-        Marshal.Copy(bytes, 0, intPtr, size);
-        T? nullable = Marshal.PtrToStructure(intPtr, typeof(T)) as T?;
-        Marshal.FreeHGlobal(intPtr);
-        if (!nullable.HasValue)
+        Marshal.Copy(bytes, 0, buffer, size);
+        T? structure = Marshal.PtrToStructure(buffer, typeof(T)) as T?;
+        Marshal.FreeHGlobal(buffer);
+        if (!structure.HasValue)
         {
             throw new Exception();
         }
 
-        return nullable.Value;
+        return structure.Value;
     }
 
     public static byte[] Serialize<T>(T obj) where T : struct
@@ -43,9 +43,9 @@ public class ByteSerializer
     public static void Serialize<T>(T obj, byte[] bytes, int start = 0) where T : struct
     {
         int size = Marshal.SizeOf(obj);
-        IntPtr intPtr = Marshal.AllocHGlobal(size);
-        Marshal.StructureToPtr(obj, intPtr, fDeleteOld: false);
-        Marshal.Copy(intPtr, bytes, start, size);
-        Marshal.FreeHGlobal(intPtr);
+        IntPtr buffer = Marshal.AllocHGlobal(size);
+        Marshal.StructureToPtr(obj, buffer, fDeleteOld: false);
+        Marshal.Copy(buffer, bytes, start, size);
+        Marshal.FreeHGlobal(buffer);
     }
 }

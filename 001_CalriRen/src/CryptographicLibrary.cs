@@ -35,10 +35,10 @@ public class CryptographicLibrary
             return string.Empty;
         }
 
-        using MD5 mD = System.Security.Cryptography.MD5.Create();
-        byte[] array = mD.ComputeHash(data);
-        StringBuilder stringBuilder = new StringBuilder(array.Length * 2);
-        foreach (byte b in array)
+        using MD5 md5 = System.Security.Cryptography.MD5.Create();
+        byte[] hash = md5.ComputeHash(data);
+        StringBuilder stringBuilder = new StringBuilder(hash.Length * 2);
+        foreach (byte b in hash)
         {
             stringBuilder.Append(b.ToString("x2"));
         }
@@ -86,13 +86,13 @@ public class CryptographicLibrary
             throw new ArgumentException("Hex string must have an even length.", "base16String");
         }
 
-        byte[] array = new byte[base16String.Length / 2];
-        for (int i = 0; i < array.Length; i++)
+        byte[] bytes = new byte[base16String.Length / 2];
+        for (int i = 0; i < bytes.Length; i++)
         {
-            array[i] = Convert.ToByte(base16String.Substring(i * 2, 2), 16);
+            bytes[i] = Convert.ToByte(base16String.Substring(i * 2, 2), 16);
         }
 
-        return array;
+        return bytes;
     }
 
     public static string? Base64_Encode(byte[]? data)
@@ -189,8 +189,8 @@ public class CryptographicLibrary
 
     public static string? AES_Encrypt_Base64_Encode(byte[]? key, byte[]? data, CipherMode mode = CipherMode.ECB, AESAttribute? aesAttribute = null)
     {
-        byte[] data2 = AES_Encrypt(key, data, mode, aesAttribute);
-        return Base64_Encode(data2);
+        byte[] encryptedData = AES_Encrypt(key, data, mode, aesAttribute);
+        return Base64_Encode(encryptedData);
     }
 
     public static string? AES_Encrypt_Base64_Encode(ReadOnlySpan<byte> key, byte[]? data, CipherMode mode = CipherMode.ECB, AESAttribute? aesAttribute = null)
@@ -238,8 +238,8 @@ public class CryptographicLibrary
             size = 32;
         }
 
-        byte[] array = new byte[size];
-        Array.Copy(key, 0, array, 0, Math.Min(key.Length, size));
-        return array;
+        byte[] paddedKey = new byte[size];
+        Array.Copy(key, 0, paddedKey, 0, Math.Min(key.Length, size));
+        return paddedKey;
     }
 }

@@ -28,21 +28,21 @@ public class GeneralLibrary
             return string.Empty;
         }
 
-        int num = -1;
+        int terminatorIndex = -1;
         // Steps by two so only a complete UTF-16 code unit of zero ends the string, not a zero
         // high byte such as in 'A' (41 00).
         for (int i = 0; i < data.Length - 1; i += 2)
         {
             if (data[i] == 0 && data[i + 1] == 0)
             {
-                num = i;
+                terminatorIndex = i;
                 break;
             }
         }
 
-        if (num >= 0)
+        if (terminatorIndex >= 0)
         {
-            data = data[..num];
+            data = data[..terminatorIndex];
         }
 
         return Encoding.Unicode.GetString(data);
@@ -105,9 +105,9 @@ public class GeneralLibrary
                 Directory.CreateDirectory(directoryName);
             }
 
-            string lpFileName = Path.GetFullPath(iniPath);
+            string fullPath = Path.GetFullPath(iniPath);
             // Passing null as value makes the API delete the key rather than write an empty one.
-            return WritePrivateProfileString(appName, keyName, value, lpFileName);
+            return WritePrivateProfileString(appName, keyName, value, fullPath);
         }
         catch (Exception)
         {
