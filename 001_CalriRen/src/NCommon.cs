@@ -88,8 +88,8 @@ public class NCommon
                 string text = ((ManagementObject)item)["UserName"]?.ToString();
                 if (!string.IsNullOrEmpty(text))
                 {
-                    int num = text.IndexOf('\\');
-                    return (num < 0) ? text : text[(num + 1)..];
+                    int backslashIndex = text.IndexOf('\\');
+                    return (backslashIndex < 0) ? text : text[(backslashIndex + 1)..];
                 }
             }
         }
@@ -161,39 +161,39 @@ public class NCommon
     /// </summary>
     public static string? MakeByUnitString(long bytes, bool isNaturalNum = false)
     {
-        string[] array = new string[6] { "EB", "PB", "TB", "GB", "MB", "KB" };
+        string[] units = new string[6] { "EB", "PB", "TB", "GB", "MB", "KB" };
         // 1024^6, the size of one EB, still fits in a long; the divisor is divided by 1024 after
         // each unit.
-        long num = (long)Math.Pow(1024.0, array.Length);
-        for (int i = 0; i < array.Length; i++)
+        long unitSize = (long)Math.Pow(1024.0, units.Length);
+        for (int i = 0; i < units.Length; i++)
         {
-            if (bytes >= num)
+            if (bytes >= unitSize)
             {
-                long num2 = bytes % num;
-                if (num2 == 0L || isNaturalNum)
+                long remainder = bytes % unitSize;
+                if (remainder == 0L || isNaturalNum)
                 {
-                    return $"{bytes / num} {array[i]}";
+                    return $"{bytes / unitSize} {units[i]}";
                 }
 
                 // Remainder as a fraction of the unit, rounded to hundredths; 100 means it rounds
                 // up to the next whole, 0 means it rounds down. For 1536 bytes,
                 // (2000*512+1024)/20480 is 50, so "1.5 KB" is printed. Decimal keeps the products
                 // of an EB remainder from overflowing.
-                long num3 = (long)((2000m * num2 + num) / (20m * num));
-                if (num3 == 100)
+                long hundredths = (long)((2000m * remainder + unitSize) / (20m * unitSize));
+                if (hundredths == 100)
                 {
-                    return $"{bytes / num + 1} {array[i]}";
+                    return $"{bytes / unitSize + 1} {units[i]}";
                 }
 
-                if (num3 == 0)
+                if (hundredths == 0)
                 {
-                    return $"{bytes / num} {array[i]}";
+                    return $"{bytes / unitSize} {units[i]}";
                 }
 
-                return $"{(double)bytes / (double)num:0.##} {array[i]}";
+                return $"{(double)bytes / (double)unitSize:0.##} {units[i]}";
             }
 
-            num /= 1024;
+            unitSize /= 1024;
         }
 
         return $"{bytes} Bytes";
@@ -234,46 +234,46 @@ public class NCommon
             long value = creationTime.ToFileTime();
             byte[] data = BitConverter.GetBytes(value);
             ReadOnlySpan<byte> key = GeneralLibrary.StringToU8String(CryptographicLibrary.Base16_Encode(data));
-            string text = GeneralLibrary.ReadINIString(path, "General", "Value");
-            byte[]? data2 = null;
+            string storedValue = GeneralLibrary.ReadINIString(path, "General", "Value");
+            byte[]? decryptedData = null;
             try
             {
-                data2 = CryptographicLibrary.Base64_Decode_AES_Decrypt(key, text);
+                decryptedData = CryptographicLibrary.Base64_Decode_AES_Decrypt(key, storedValue);
             }
             catch
             {
             }
 
-            string xml = GeneralLibrary.UnicodeBytesToString(data2);
-            string xml2 = string.Empty;
-            string xml3 = string.Empty;
+            string xml = GeneralLibrary.UnicodeBytesToString(decryptedData);
+            string model = string.Empty;
+            string serialNumber = string.Empty;
             if (!string.IsNullOrEmpty(xml))
             {
-                xml2 = ExtractXmlValue(xml, "Model");
-                xml3 = ExtractXmlValue(xml, "SerialNumber");
+                model = ExtractXmlValue(xml, "Model");
+                serialNumber = ExtractXmlValue(xml, "SerialNumber");
             }
 
             // Any decrypt, parse or missing-field failure leads here to a fresh WMI lookup and a
             // rewrite of the stored value.
-            if (string.IsNullOrEmpty(xml2) || string.IsNullOrEmpty(xml3))
+            if (string.IsNullOrEmpty(model) || string.IsNullOrEmpty(serialNumber))
             {
-                xml2 = string.Empty;
-                xml3 = string.Empty;
+                model = string.Empty;
+                serialNumber = string.Empty;
                 DiskDriveInfo systemDiskDrive = GetSystemDiskDrive(path);
                 if (systemDiskDrive != null)
                 {
                     // Placeholders keep the ID stable when WMI returns no model or serial; if no
                     // disk is found at all both stay empty and the ID is the hash of ":".
-                    xml2 = (string.IsNullOrEmpty(systemDiskDrive.Model) ? "No Model" : systemDiskDrive.Model.Trim());
-                    xml3 = (string.IsNullOrEmpty(systemDiskDrive.SerialNumber) ? "No SerialNumber" : systemDiskDrive.SerialNumber.Trim());
-                    string str = $"<DiskDrive>\r\n\t<Model>{xml2}</Model>\r\n\t<SerialNumber>{xml3}</SerialNumber>\r\n</DiskDrive>";
-                    string text2 = CryptographicLibrary.AES_Encrypt_Base64_Encode(key, Encoding.Unicode.GetBytes(str));
-                    GeneralLibrary.WriteINIString(path, "General", "Value", text2);
+                    model = (string.IsNullOrEmpty(systemDiskDrive.Model) ? "No Model" : systemDiskDrive.Model.Trim());
+                    serialNumber = (string.IsNullOrEmpty(systemDiskDrive.SerialNumber) ? "No SerialNumber" : systemDiskDrive.SerialNumber.Trim());
+                    string diskDriveXml = $"<DiskDrive>\r\n\t<Model>{model}</Model>\r\n\t<SerialNumber>{serialNumber}</SerialNumber>\r\n</DiskDrive>";
+                    string encryptedValue = CryptographicLibrary.AES_Encrypt_Base64_Encode(key, Encoding.Unicode.GetBytes(diskDriveXml));
+                    GeneralLibrary.WriteINIString(path, "General", "Value", encryptedValue);
                 }
             }
 
-            string str2 = xml2 + ":" + xml3;
-            s_cachedID = CryptographicLibrary.MD5(str2);
+            string modelAndSerial = model + ":" + serialNumber;
+            s_cachedID = CryptographicLibrary.MD5(modelAndSerial);
             return s_cachedID;
         }
     }
@@ -286,48 +286,48 @@ public class NCommon
     {
         try
         {
-            string text = Path.GetPathRoot(filePath)?.TrimEnd('\\');
-            if (string.IsNullOrEmpty(text))
+            string pathRoot = Path.GetPathRoot(filePath)?.TrimEnd('\\');
+            if (string.IsNullOrEmpty(pathRoot))
             {
                 return null;
             }
 
-            using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
-            using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-            foreach (ManagementBaseObject item in managementObjectCollection)
+            using ManagementObjectSearcher diskDriveSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
+            using ManagementObjectCollection diskDrives = diskDriveSearcher.Get();
+            foreach (ManagementBaseObject diskDriveObject in diskDrives)
             {
-                using ManagementObject item2 = (ManagementObject)item;
-                string text2 = item2["DeviceID"]?.ToString();
-                if (string.IsNullOrEmpty(text2))
+                using ManagementObject diskDrive = (ManagementObject)diskDriveObject;
+                string diskDeviceId = diskDrive["DeviceID"]?.ToString();
+                if (string.IsNullOrEmpty(diskDeviceId))
                 {
                     continue;
                 }
 
-                string query = $"ASSOCIATORS OF {{Win32_DiskDrive.DeviceID='{text2}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
-                using ManagementObjectSearcher managementObjectSearcher2 = new ManagementObjectSearcher(query);
-                using ManagementObjectCollection managementObjectCollection2 = managementObjectSearcher2.Get();
-                foreach (ManagementBaseObject item3 in managementObjectCollection2)
+                string partitionQuery = $"ASSOCIATORS OF {{Win32_DiskDrive.DeviceID='{diskDeviceId}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
+                using ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher(partitionQuery);
+                using ManagementObjectCollection partitions = partitionSearcher.Get();
+                foreach (ManagementBaseObject partitionObject in partitions)
                 {
-                    using ManagementObject item4 = (ManagementObject)item3;
-                    string text3 = item4["DeviceID"]?.ToString();
-                    if (string.IsNullOrEmpty(text3))
+                    using ManagementObject partition = (ManagementObject)partitionObject;
+                    string partitionDeviceId = partition["DeviceID"]?.ToString();
+                    if (string.IsNullOrEmpty(partitionDeviceId))
                     {
                         continue;
                     }
 
-                    string query2 = $"ASSOCIATORS OF {{Win32_DiskPartition.DeviceID='{text3}'}} WHERE AssocClass = Win32_LogicalDiskToPartition";
-                    using ManagementObjectSearcher managementObjectSearcher3 = new ManagementObjectSearcher(query2);
-                    using ManagementObjectCollection managementObjectCollection3 = managementObjectSearcher3.Get();
-                    foreach (ManagementBaseObject item5 in managementObjectCollection3)
+                    string logicalDiskQuery = $"ASSOCIATORS OF {{Win32_DiskPartition.DeviceID='{partitionDeviceId}'}} WHERE AssocClass = Win32_LogicalDiskToPartition";
+                    using ManagementObjectSearcher logicalDiskSearcher = new ManagementObjectSearcher(logicalDiskQuery);
+                    using ManagementObjectCollection logicalDisks = logicalDiskSearcher.Get();
+                    foreach (ManagementBaseObject logicalDiskObject in logicalDisks)
                     {
-                        using ManagementObject managementObject = (ManagementObject)item5;
-                        string text4 = managementObject["DeviceID"]?.ToString();
-                        if (text4 == text)
+                        using ManagementObject logicalDisk = (ManagementObject)logicalDiskObject;
+                        string logicalDiskDeviceId = logicalDisk["DeviceID"]?.ToString();
+                        if (logicalDiskDeviceId == pathRoot)
                         {
                             return new DiskDriveInfo
                             {
-                                Model = (item2["Model"]?.ToString() ?? string.Empty),
-                                SerialNumber = (item2["SerialNumber"]?.ToString() ?? string.Empty)
+                                Model = (diskDrive["Model"]?.ToString() ?? string.Empty),
+                                SerialNumber = (diskDrive["SerialNumber"]?.ToString() ?? string.Empty)
                             };
                         }
                     }
