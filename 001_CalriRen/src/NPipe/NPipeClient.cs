@@ -68,10 +68,10 @@ public class NPipeClient
             header.TimeMillisec = (ulong)DateTime.Now.Ticks;
             header.MessageType = MessageType.Hello;
             header.BodySize = (uint)nameBuffer.Length;
-            byte[] resBuffer = new byte[Marshal.SizeOf<NCommHeader>() + header.BodySize];
-            ByteSerializer.Serialize(header, resBuffer);
-            Array.Copy(nameBuffer, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), header.BodySize);
-            await _pipeClient.WriteAsync(resBuffer, 0, resBuffer.Length);
+            byte[] sendBuffer = new byte[Marshal.SizeOf<NCommHeader>() + header.BodySize];
+            ByteSerializer.Serialize(header, sendBuffer);
+            Array.Copy(nameBuffer, 0, sendBuffer, Marshal.SizeOf<NCommHeader>(), header.BodySize);
+            await _pipeClient.WriteAsync(sendBuffer, 0, sendBuffer.Length);
             _logger?.Trace("NPipeClient send my name success: " + _pipeName + " / " + _myName, nelo: false);
         }
         catch (Exception ex)
@@ -99,14 +99,14 @@ public class NPipeClient
         header.TimeMillisec = (ulong)DateTime.Now.Ticks;
         header.MessageType = MessageType.Normal;
         header.BodySize = (uint)message.Length;
-        byte[] resBuffer = new byte[Marshal.SizeOf<NCommHeader>() + header.BodySize];
-        ByteSerializer.Serialize(header, resBuffer);
-        Array.Copy(message, 0, resBuffer, Marshal.SizeOf<NCommHeader>(), header.BodySize);
+        byte[] sendBuffer = new byte[Marshal.SizeOf<NCommHeader>() + header.BodySize];
+        ByteSerializer.Serialize(header, sendBuffer);
+        Array.Copy(message, 0, sendBuffer, Marshal.SizeOf<NCommHeader>(), header.BodySize);
         try
         {
             // Only errors thrown synchronously are caught here; faults during the asynchronous
             // write surface through the returned task.
-            return _pipeClient.WriteAsync(resBuffer, 0, resBuffer.Length);
+            return _pipeClient.WriteAsync(sendBuffer, 0, sendBuffer.Length);
         }
         catch (Exception ex)
         {
