@@ -13,6 +13,7 @@ using StorageService.UICore.ViewModels.Settings;
 using StorageService.UICore.ViewModels.Settings.Sync11;
 using StorageService.UICore.ViewModels.SyncError;
 using StorageService.UICore.ViewModels.SyncOff;
+using StorageService.DalsaNix.Common;
 using StorageService.DalsaNix.Services;
 using StorageService.DalsaNix.Views.ConditionalAccessPolicy;
 using StorageService.DalsaNix.Views.Notice;
@@ -235,7 +236,7 @@ namespace StorageService.DalsaNix
             // Named system-wide mutex used as the single-instance guard. The field must stay alive
             // for the whole process, because the ownership taken in WaitOne is lost when the
             // handle is disposed.
-            _mutex = new Mutex(false, "DalsaNix_UI_LW_Mutex");
+            _mutex = new Mutex(false, Constant.ApplicationMutexName);
 
             try
             {
