@@ -17,7 +17,7 @@ namespace StorageService.DalsaNix.Views.Notice
             InitializeComponent();
             ShowInTaskbar = true;
             // If the page is not registered, navigation receives null and the window stays empty.
-            var page = Ioc.Default.GetService<NoticeDetailPage>() as NoticeDetailPage;
+            var page = Ioc.Default.GetService<NoticeDetailPage>();
             navframe.Navigate(page);
 
             // Centred in the constructor, before layout has measured the window.

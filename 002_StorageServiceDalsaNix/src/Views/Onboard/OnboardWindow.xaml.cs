@@ -17,7 +17,7 @@ namespace StorageService.DalsaNix.Views.Onboard
         {
             InitializeComponent();
             PreferClose = true;
-            var page1 = Ioc.Default.GetRequiredService<OnboardPage>() as OnboardPage;
+            var page1 = Ioc.Default.GetRequiredService<OnboardPage>();
             navframe.Navigate(page1);
             // The page is subscribed before showing, so its view model sees every close attempt.
             Closing += page1.OnboardPage_Closing;

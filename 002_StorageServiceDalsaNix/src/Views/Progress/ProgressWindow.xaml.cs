@@ -18,7 +18,7 @@ namespace StorageService.DalsaNix.Views.Progress
             ShowInTaskbar = false;
             PreferClose = true;
             // GetService can return null, and the frame would then navigate to nothing.
-            var progressPage = Ioc.Default.GetService<ProgressPage>() as ProgressPage;
+            var progressPage = Ioc.Default.GetService<ProgressPage>();
             navframe.Navigate(progressPage);
 
             Loaded += ProgressWindow_Loaded;
