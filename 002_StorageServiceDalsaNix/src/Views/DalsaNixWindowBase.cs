@@ -60,8 +60,8 @@ public class DalsaNixWindowBase : Window
             // The handle exists only after the window is loaded, which is why the DWM calls run
             // here and not in the constructor.
             var windowPointer = new System.Windows.Interop.WindowInteropHelper(this).Handle;
-            var HT_ENABLED = 2;
-            DwmSetWindowAttribute(windowPointer, DWMWA_NCRENDERING_POLICY, ref HT_ENABLED, 4);
+            var renderingPolicy = 2;
+            DwmSetWindowAttribute(windowPointer, DWMWA_NCRENDERING_POLICY, ref renderingPolicy, 4);
 
             // A one-pixel frame extension on each side keeps the DWM shadow on a borderless
             // window.

@@ -114,11 +114,11 @@ namespace StorageService.DalsaNix.Views.Notice
                 // A fixed user data folder under LocalApplicationData keeps the browser profile
                 // between runs, and every page instance shares it.
                 var userDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppConfig.AppName + @"\UserData\WPFWebview2");
-                var WebView2Environment = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, userDir, options);
+                var environment = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(null, userDir, options);
 
                 // CoreWebView2 exists only after this completes, so the handlers below must be
                 // attached afterwards.
-                await webView.EnsureCoreWebView2Async(WebView2Environment);
+                await webView.EnsureCoreWebView2Async(environment);
 
                 // Credentials are supplied only in proxy mode; otherwise authentication prompts
                 // are left to the browser.

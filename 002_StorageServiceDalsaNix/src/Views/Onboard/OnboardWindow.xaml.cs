@@ -17,10 +17,10 @@ namespace StorageService.DalsaNix.Views.Onboard
         {
             InitializeComponent();
             PreferClose = true;
-            var page1 = Ioc.Default.GetRequiredService<OnboardPage>();
-            navframe.Navigate(page1);
+            var page = Ioc.Default.GetRequiredService<OnboardPage>();
+            navframe.Navigate(page);
             // The page is subscribed before showing, so its view model sees every close attempt.
-            Closing += page1.OnboardPage_Closing;
+            Closing += page.OnboardPage_Closing;
             ContentRendered += OnboardWindow_ContentRendered;
             // The window's DataContext is resolved separately from the page's injected view model;
             // they are the same object only under a singleton registration.
