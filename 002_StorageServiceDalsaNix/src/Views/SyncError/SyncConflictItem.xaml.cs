@@ -13,15 +13,8 @@ public partial class SyncConflictItem
     public static readonly DependencyProperty FileNameProperty = DependencyProperty.Register("FileName", typeof(string), typeof(SyncConflictItem));
     public static readonly DependencyProperty OldFileNameProperty = DependencyProperty.Register("OldFileName", typeof(string), typeof(SyncConflictItem));
     public static readonly DependencyProperty NewFileNameProperty = DependencyProperty.Register("NewFileName", typeof(string), typeof(SyncConflictItem));
-    /// <summary>
-    /// The field is named OldFileData, but it registers the property "OldFileDate", which is the
-    /// name bindings use.
-    /// </summary>
-    public static readonly DependencyProperty OldFileDataProperty = DependencyProperty.Register("OldFileDate", typeof(string), typeof(SyncConflictItem));
-    /// <summary>
-    /// Like OldFileDataProperty, this registers "NewFileDate".
-    /// </summary>
-    public static readonly DependencyProperty NewFileDataProperty = DependencyProperty.Register("NewFileDate", typeof(string), typeof(SyncConflictItem));
+    public static readonly DependencyProperty OldFileDateProperty = DependencyProperty.Register("OldFileDate", typeof(string), typeof(SyncConflictItem));
+    public static readonly DependencyProperty NewFileDateProperty = DependencyProperty.Register("NewFileDate", typeof(string), typeof(SyncConflictItem));
     public static readonly DependencyProperty RemoveCommandProperty = DependencyProperty.Register("RemoveCommand", typeof(ICommand), typeof(SyncConflictItem));
     public static readonly DependencyProperty RemoveCommandParamProperty = DependencyProperty.Register("RemoveCommandParam", typeof(object), typeof(SyncConflictItem));
     public static readonly DependencyProperty KeyProperty = DependencyProperty.Register("Key", typeof(string), typeof(SyncConflictItem));
@@ -70,22 +63,22 @@ public partial class SyncConflictItem
     {
         get
         {
-            return (string)GetValue(OldFileDataProperty);
+            return (string)GetValue(OldFileDateProperty);
         }
         set
         {
-            SetValue(OldFileDataProperty, value);
+            SetValue(OldFileDateProperty, value);
         }
     }
     public required string NewFileDate
     {
         get
         {
-            return (string)GetValue(NewFileDataProperty);
+            return (string)GetValue(NewFileDateProperty);
         }
         set
         {
-            SetValue(NewFileDataProperty, value);
+            SetValue(NewFileDateProperty, value);
         }
     }
 
