@@ -40,7 +40,7 @@ public partial class SyncErrorPage
                 if (!viewModel.NavigateTo(viewModel.DefaultTab))
                 {
                     // Index 1 is the conflict tab; any other index refreshes the failure tab.
-                    if (viewModel.TabSelectedIndex == 1)
+                    if (viewModel.TabSelectedIndex == (int)SyncErrorTab.Conflict)
                     {
                         if (syncConflictNavFrame.IsLoaded)
                         {
