@@ -220,10 +220,9 @@ namespace StorageService.DalsaNix
         {
             base.OnExit(e);
 
-            var serviceProvider = Services;
-            if (serviceProvider != null)
+            if (Services != null)
             {
-                ((IDisposable)serviceProvider.GetRequiredService<ILoggerService>()).Dispose();
+                Services.GetRequiredService<ILoggerService>().Dispose();
             }
 
             // Releases the single-instance guard so a new copy can start without waiting out the

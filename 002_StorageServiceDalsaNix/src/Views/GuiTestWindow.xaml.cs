@@ -243,7 +243,7 @@ namespace StorageService.DalsaNix.Views
         {
             // Ioc 에서 MainWindowModel을 가지고 오지 않으면
             // Messenger로 보낸 메시지 수신측에서 리스닝 못 하고 무시함
-            var settingsVm = Ioc.Default.GetRequiredService<BasicSettingsViewModel>();
+            Ioc.Default.GetRequiredService<BasicSettingsViewModel>();
 
             // SelectedIndex is -1 when the selection is cleared, and that case falls to default.
             // Like item 0, it sends a null list rather than an empty one, so receivers must handle

@@ -38,7 +38,6 @@ namespace StorageService.DalsaNix.Views.Settings
         /// </summary>
         private void InitSettingMenu()
         {
-            var viewModel = (SettingsViewModel)DataContext;
             _nagigateFromOutside = true;
 
             if (viewModel.Status == SettingsViewModel.UserStatus.Logout)

@@ -24,8 +24,7 @@ public partial class SyncConflictPage
     /// </summary>
     private void Page_Loaded(object sender, RoutedEventArgs e)
     {
-        var dc = DataContext as SyncConflictViewModel;
-        dc?.GetSyncConflictList();
+        (DataContext as SyncConflictViewModel)?.GetSyncConflictList();
     }
 
     private Window? GetWindow()
