@@ -50,11 +50,11 @@ namespace StorageService.DalsaNix.Behaviors
             // checked.
             if (handle == 0)
             {
-                var wind = Window.GetWindow(tb);
-                if (wind == null)
+                var window = Window.GetWindow(tb);
+                if (window == null)
                     return;
 
-                handle = new WindowInteropHelper(wind).Handle;
+                handle = new WindowInteropHelper(window).Handle;
             }
 
             var mode = ImeContext.GetImeMode(handle);

@@ -16,7 +16,7 @@ namespace StorageService.DalsaNix.Views.Settings
     public partial class BasicSettingsPage : Page
     {
         private BasicSettingsViewModel viewModel;
-        private readonly IDialogService _dialogServices;
+        private readonly IDialogService _dialogService;
         public BasicSettingsPage(BasicSettingsViewModel model, IDialogService dialogService)
         {
             // DataContext is set before InitializeComponent so bindings resolve against the view
@@ -24,7 +24,7 @@ namespace StorageService.DalsaNix.Views.Settings
             DataContext = viewModel = model;
             InitializeComponent();
             Loaded += BasicSettingsPage_Loaded;
-            _dialogServices = dialogService;
+            _dialogService = dialogService;
         }
 
         private void BasicSettingsPage_Loaded(object sender, RoutedEventArgs e)
@@ -42,13 +42,13 @@ namespace StorageService.DalsaNix.Views.Settings
                 cbLanguage.Text = viewModel?.LanguageStr;
                 return;
             }
-            var newDia = new BaseDialogViewModel(DialogStyle.UseBtnOk)
+            var dialog = new BaseDialogViewModel(DialogStyle.UseBtnOk)
             {
                 TitleStr = StorageService.UICore.Properties.Resources.alert_set_language,
             };
             // Only an explicit false reverts the choice; a null result, including when no dialog
             // service exists, falls through and applies the new language.
-            if (_dialogServices?.ShowCommonDialogWithTitleBar(newDia, Window.GetWindow(this)) == false)
+            if (_dialogService?.ShowCommonDialogWithTitleBar(dialog, Window.GetWindow(this)) == false)
             {
                 cbLanguage.Text = viewModel?.LanguageStr;
                 // Setting SelectedItem raises this handler again, and the equality check above
