@@ -153,16 +153,16 @@ namespace NReporter.NET.Upload
 
                 // Only code "000" counts as success; the HTTP status is ignored.
                 bool isSuccess = response.Code == "000";
-                string errMessage = $"{response.Code}: {response.Message}";
+                string codeAndMessage = $"{response.Code}: {response.Message}";
                 string downloadUrl = response.FileUrl ?? "";
 
                 if (isSuccess)
                 {
-                    await logger.InfoAsync("Uploader", $"Response {fileName}({errMessage}) / URL : {downloadUrl}");
+                    await logger.InfoAsync("Uploader", $"Response {fileName}({codeAndMessage}) / URL : {downloadUrl}");
                 }
                 else
                 {
-                    await logger.ErrorAsync("Uploader", $"Response {fileName}({errMessage})");
+                    await logger.ErrorAsync("Uploader", $"Response {fileName}({codeAndMessage})");
                 }
 
                 return (isSuccess, downloadUrl);
