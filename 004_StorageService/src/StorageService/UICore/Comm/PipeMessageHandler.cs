@@ -70,10 +70,10 @@ public class PipeMessageHandler : INPipeMessageHandler
         }
         else if (receiveMessage?.Action == PipeActionString.ShowTrayDialog && receiveMessage.Detail != null)
         {
-            var TrayService = Ioc.Default.GetService<TrayWindowViewModel>();
-            if (TrayService != null)
+            var trayViewModel = Ioc.Default.GetService<TrayWindowViewModel>();
+            if (trayViewModel != null)
             {
-                TrayService.ShowTrayWindow((TrayWindowModel)receiveMessage.Detail);
+                trayViewModel.ShowTrayWindow((TrayWindowModel)receiveMessage.Detail);
             }
         }
         else if (receiveMessage?.Action == PipeActionString.UpdateSyncItem && receiveMessage.Detail != null)

@@ -658,10 +658,10 @@ namespace StorageService.UICore.ViewModels
             if (AccountData.Profile != string.Empty)
             {
                 // Profile Image
-                using var accountDataModel = new HttpRequestMessage(HttpMethod.Get, AccountData.Profile);
+                using var request = new HttpRequestMessage(HttpMethod.Get, AccountData.Profile);
                 // The account cookie is sent with the request, so the image request carries the
                 // account's cookie.
-                accountDataModel.Headers.Add("Cookie", AccountData.Cookie);
+                request.Headers.Add("Cookie", AccountData.Cookie);
 
                 using (var _client = new HttpClient())
                 {
@@ -669,7 +669,7 @@ namespace StorageService.UICore.ViewModels
                     {
                         // This is a synchronous send, so the caller's thread waits until the image
                         // has downloaded.
-                        using var response = _client.Send(accountDataModel);
+                        using var response = _client.Send(request);
                         response.EnsureSuccessStatusCode();
 
                         var tempImage = new BitmapImage();
@@ -723,9 +723,9 @@ namespace StorageService.UICore.ViewModels
             {
                 // Paths are matched case-insensitively, so a path that differs only in letter case
                 // replaces the existing row instead of adding a second one.
-                var find = SyncItemList.FirstOrDefault(s => s.FullPath.Equals(sync.FullPath, StringComparison.OrdinalIgnoreCase));
+                var existingItem = SyncItemList.FirstOrDefault(s => s.FullPath.Equals(sync.FullPath, StringComparison.OrdinalIgnoreCase));
 
-                if (find is not null)
+                if (existingItem is not null)
                 {
                     // An update-only Pending message never replaces an existing row. A late
                     // Pending message would otherwise move a row that has gone further back to
@@ -735,21 +735,21 @@ namespace StorageService.UICore.ViewModels
                         _loggerService?.Trace("Skip sync item update which status is pending");
                         return;
                     }
-                    else if (sync.UpdateOnly == true && find.SyncStatus < SyncStatus.PendingUpload)
+                    else if (sync.UpdateOnly == true && existingItem.SyncStatus < SyncStatus.PendingUpload)
                     {
-                        _loggerService?.Trace($"Skip sync item update, pre sync status: {find.SyncStatus}");
+                        _loggerService?.Trace($"Skip sync item update, pre sync status: {existingItem.SyncStatus}");
                         return;
                     }
-                    else if (!find.CanTransitionTo(sync.SyncStatus))
+                    else if (!existingItem.CanTransitionTo(sync.SyncStatus))
                     {
-                        _loggerService?.Trace($"Skip invalid state transition: {find.SyncStatus} ({find.Phase}) -> {sync.SyncStatus} ({sync.SyncStatus.ToPhase()})");
+                        _loggerService?.Trace($"Skip invalid state transition: {existingItem.SyncStatus} ({existingItem.Phase}) -> {sync.SyncStatus} ({sync.SyncStatus.ToPhase()})");
                         return;
                     }
 
                     // An accepted update swaps in the new instance at the top instead of changing
                     // the old one, so the row's data and its PropertyChanged handler come from the
                     // new model.
-                    SyncItemList.Remove(find);
+                    SyncItemList.Remove(existingItem);
                     SyncItemList.Insert(0, sync);
                     RegisterPropertyChangeHandler(sync);
                 }

@@ -71,7 +71,7 @@ namespace StorageService.UICore.ViewModels.Settings
             // A drive whose name contains the current letter is dropped from the used set, so the
             // mounted drive's letter stays in the list. With no letter set, every drive counts as
             // used.
-            var availableLetters = new HashSet<char>(
+            var usedLetters = new HashSet<char>(
                 DriveInfo.GetDrives()
                     .Where(d => DriveLetter.Length == 0 || !d.Name.Contains(DriveLetter))
                     .Select(d => d.Name[0])
@@ -80,7 +80,7 @@ namespace StorageService.UICore.ViewModels.Settings
 
             foreach (var letter in allLetters)
             {
-                if (!availableLetters.Contains(letter))
+                if (!usedLetters.Contains(letter))
                 {
                     // Entries take the form "X:", the same form that DriveLetter is compared
                     // against.

@@ -112,10 +112,10 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
                 {
                     // For a root path such as "C:\" this is empty. The folder is then rejected
                     // with the common error and the picker reopens.
-                    string parent = System.IO.Path.GetFileName(fldPath);
-                    if (!string.IsNullOrWhiteSpace(parent))
+                    string folderName = System.IO.Path.GetFileName(fldPath);
+                    if (!string.IsNullOrWhiteSpace(folderName))
                     {
-                        FolderLocal = parent;
+                        FolderLocal = folderName;
                         PathLocal = fldPath;
                         break;
                     }

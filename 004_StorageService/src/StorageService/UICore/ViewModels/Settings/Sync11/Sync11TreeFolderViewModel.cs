@@ -419,15 +419,15 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
                 var currentFolderPath = ParentNode.fullPath + @"\" + @DefaultFolderName;
                 var newFolderPath = ParentNode.fullPath + @"\" + @folderName;
 
-                var createResult = _pipeService.RenameFolder(currentFolderPath, newFolderPath);
+                var renameResult = _pipeService.RenameFolder(currentFolderPath, newFolderPath);
                 // An empty result means success; any other value is an error key to be localized.
-                if (String.IsNullOrEmpty(createResult))
+                if (String.IsNullOrEmpty(renameResult))
                 {
                     isAddFolderOk = true;
                 }
                 else
                 {
-                    string localizeMsg = LocalizedString.GetString(createResult);
+                    string localizeMsg = LocalizedString.GetString(renameResult);
                     OnError?.Invoke(localizeMsg);
                 }
             }
@@ -444,8 +444,8 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
 
         private Sync11TreeFolderViewModel ChangeLastPlaceHolderToChild(string folderName)
         {
-            var parrentChildLen = ParentNode.ChildList;
-            var h = parrentChildLen[parrentChildLen.Count - 1];
+            var parentChildren = ParentNode.ChildList;
+            var h = parentChildren[parentChildren.Count - 1];
 
             h.FolderName = folderName;
             // The path is joined from the parent path here, as it is for loaded children.
@@ -546,9 +546,9 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
         private bool IsFolderNameValid(string folderName, int parrentPathLength)
         {
             // This rejects < > : " / \ | ? *.
-            var isMatch = new Regex(@"[<>:""\/\\\|?*]");
+            var invalidCharacters = new Regex(@"[<>:""\/\\\|?*]");
 
-            if (isMatch.IsMatch(folderName))
+            if (invalidCharacters.IsMatch(folderName))
             {
                 OnError?.Invoke(Resources.alert_select_fld_invalid_character);
                 return false;
