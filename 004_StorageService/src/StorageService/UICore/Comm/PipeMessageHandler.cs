@@ -261,8 +261,8 @@ public class PipeMessageHandler : INPipeMessageHandler
         }
         else if (receiveMessage?.Action == "showWindow" && receiveMessage.Detail != null)
         {
-            var obj = (global::Models.ShowWindowModel)receiveMessage.Detail;
-            _windowService?.ShowWindow(obj.WindowName, obj.IsShow);
+            var showWindowModel = (global::Models.ShowWindowModel)receiveMessage.Detail;
+            _windowService?.ShowWindow(showWindowModel.WindowName, showWindowModel.IsShow);
         }
         else if (receiveMessage?.Action == "notifyLoginStatus" && receiveMessage.Detail != null)
         {

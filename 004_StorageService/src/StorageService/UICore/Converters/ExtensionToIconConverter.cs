@@ -21,13 +21,13 @@ namespace StorageService.UICore.Converters
         {
             // ToLowerInvariant ignores the current culture, so under a Turkish culture ".ICO"
             // still becomes ".ico" rather than ".ıco" with a dotless i.
-            string? value_str = (value as string)?.ToLowerInvariant();
+            string? extension = (value as string)?.ToLowerInvariant();
 
             // ContainsKey followed by the indexer looks the key up twice. The table is static and
             // never changed after it is built, so both lookups always agree.
-            if (value_str != null && _extToFileIconPath.ContainsKey(value_str))
+            if (extension != null && _extToFileIconPath.ContainsKey(extension))
             {
-                return _extToFileIconPath[value_str];
+                return _extToFileIconPath[extension];
             }
             else
             {

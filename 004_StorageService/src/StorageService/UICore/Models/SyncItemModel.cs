@@ -175,8 +175,8 @@ namespace StorageService.UICore.Models
         {
             get
             {
-                var status_to_icon = new SyncItemStatusToIconConverter();
-                return (string)status_to_icon.Convert(this.SyncStatus, null, null, null);
+                var statusToIconConverter = new SyncItemStatusToIconConverter();
+                return (string)statusToIconConverter.Convert(this.SyncStatus, null, null, null);
             }
         }
 

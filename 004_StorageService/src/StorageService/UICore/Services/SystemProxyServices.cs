@@ -30,7 +30,7 @@ namespace StorageService.UICore.Services
         {
             if (isWorking) return;
             isWorking = true;
-            var t = e.Value;
+            var proxyInfo = e.Value;
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 bool confirm = _dialogService?.Confirm(Resources.hybrid_proxy_change, "", settingParent) ?? false;
@@ -38,7 +38,7 @@ namespace StorageService.UICore.Services
                 {
                     // Falls back to the proxy info sent with the message when the pipe returns
                     // null or the request fails.
-                    var task = Task.Run(async () => (await GetSystemProxyInfo()) ?? t).ContinueWith(r => r.IsCompletedSuccessfully ? r.Result : t);
+                    var task = Task.Run(async () => (await GetSystemProxyInfo()) ?? proxyInfo).ContinueWith(r => r.IsCompletedSuccessfully ? r.Result : proxyInfo);
                     // Reading Result blocks the UI thread until the pipe call finishes; the work
                     // runs on Task.Run so awaits inside it do not need the UI thread.
                     if (task.Result is { } systemInfo)

@@ -214,23 +214,23 @@ namespace StorageService.UICore.ViewModels
             }
             else if (TraceToggleButton)
             {
-                var d = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk)
+                var dialog = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk)
                 {
                     TitleStr = Properties.Resources.ALERT_COLLECT_LOGS_PRIVATE,
                     OkBtnStr = Properties.Resources.IDS_BTN_TEXT_SEND,
                     CancelBtnStr = Properties.Resources.IDS_BTN_TEXT_CANCEL,
                     ExtendedOkCommand = new RelayCommand(_ExecuteSendlog),
                 };
-                _dialogService.ShowSendlogMessageDlg(d);
+                _dialogService.ShowSendlogMessageDlg(dialog);
             }
             else
             {
-                var d = new BaseDialogViewModel(DialogStyle.UseBtnOk)
+                var dialog = new BaseDialogViewModel(DialogStyle.UseBtnOk)
                 {
                     TitleStr = Properties.Resources.ALERT_LOG_PRIVATE_OFF,
                     OkBtnStr = Properties.Resources.IDS_BTN_TEXT_CONFIRM,
                 };
-                _dialogService.ShowSendlogMessageDlg(d);
+                _dialogService.ShowSendlogMessageDlg(dialog);
             }
             // Detailed logging is switched off on every path that gets past the busy and health
             // checks, whether or not an upload starts.
@@ -292,24 +292,24 @@ namespace StorageService.UICore.ViewModels
 
         private void _HandleSuccess()
         {
-            var d = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk)
+            var dialog = new BaseDialogViewModel(DialogStyle.UseBtnCancelOk)
             {
                 TitleStr = Properties.Resources.IDS_SEND_LOG_DONE, //日誌已送出
                 OkBtnStr = Properties.Resources.IDS_BTN_TEXT_ASK,  
                 CancelBtnStr = Properties.Resources.IDS_BTN_TEXT_CLOSE,
                 ExtendedOkCommand = new RelayCommand(_ContactSupportMessage),
             };
-            _dialogService.ShowSendlogMessageDlg(d);
+            _dialogService.ShowSendlogMessageDlg(dialog);
         }
 
         private void _HandleFailure()
         {
-            var d = new BaseDialogViewModel(DialogStyle.UseBtnOk)
+            var dialog = new BaseDialogViewModel(DialogStyle.UseBtnOk)
             {
                 TitleStr = Properties.Resources.IDS_SEND_LOG_FAIL,
                 OkBtnStr = Properties.Resources.IDS_BTN_TEXT_CONFIRM,
             };
-            _dialogService.ShowSendlogMessageDlg(d);
+            _dialogService.ShowSendlogMessageDlg(dialog);
         }
 
         public bool _IsSendingLog()
@@ -321,12 +321,12 @@ namespace StorageService.UICore.ViewModels
                 // once and return before it appears.
                 Application.Current.Dispatcher.InvokeAsync(() =>
                 {
-                    var d = new BaseDialogViewModel(DialogStyle.UseBtnOk) //仍在回報中
+                    var dialog = new BaseDialogViewModel(DialogStyle.UseBtnOk) //仍在回報中
                     {
                         TitleStr = Properties.Resources.ALERT_LOG_SEND_ONGOING,
                         OkBtnStr = Properties.Resources.IDS_BTN_TEXT_CONFIRM,
                     };
-                    _dialogService.ShowSendlogMessageDlg(d);
+                    _dialogService.ShowSendlogMessageDlg(dialog);
                 });
                 return true;
             }

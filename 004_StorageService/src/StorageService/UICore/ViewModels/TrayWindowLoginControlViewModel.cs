@@ -68,13 +68,13 @@ namespace StorageService.UICore.ViewModels
         {
             _loggerService?.NLOGEvent("menu", "menulist", "help");
 
-            string HELP_URL = GetHelpUrl();
+            string helpUrl = GetHelpUrl();
 
             // UseShellExecute must be true for a URL to open in the default browser; with false,
             // .NET tries to run the URL as an executable and fails.
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
             {
-                FileName = HELP_URL,
+                FileName = helpUrl,
                 UseShellExecute = true
             });
         }

@@ -644,11 +644,11 @@ namespace StorageService.UICore.ViewModels
         /// <summary>
         /// Updates the profile image and other account-related properties.
         /// </summary>
-        /// <param name="m">The account data model.</param>
-        internal void UpdateAccountData(AccountDataModel m)
+        /// <param name="account">The account data model.</param>
+        internal void UpdateAccountData(AccountDataModel account)
         {
             // Assign AccountData ViewModel
-            AccountData = m;
+            AccountData = account;
             // A new account starts with no failures and an empty list, so no rows from an earlier
             // account stay on screen.
             _syncFailConflictCount = 0;
@@ -663,13 +663,13 @@ namespace StorageService.UICore.ViewModels
                 // account's cookie.
                 request.Headers.Add("Cookie", AccountData.Cookie);
 
-                using (var _client = new HttpClient())
+                using (var client = new HttpClient())
                 {
                     try
                     {
                         // This is a synchronous send, so the caller's thread waits until the image
                         // has downloaded.
-                        using var response = _client.Send(request);
+                        using var response = client.Send(request);
                         response.EnsureSuccessStatusCode();
 
                         var tempImage = new BitmapImage();

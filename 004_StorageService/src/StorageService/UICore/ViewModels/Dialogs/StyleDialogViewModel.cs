@@ -58,7 +58,7 @@ public partial class StyleDialogViewModel : BaseDialogViewModel
 
                 if (spantagEnd != -1)
                 {
-                    var deststr = text.Substring(styletextStart + 1, spantagEnd - styletextStart - 1);
+                    var spanText = text.Substring(styletextStart + 1, spantagEnd - styletextStart - 1);
                     // lastStart points at the final '>' of "</span>", so the tail starts at
                     // lastStart + 1.
                     int lastStart = spantagEnd + ("</span>".Count() - 1);
@@ -68,15 +68,15 @@ public partial class StyleDialogViewModel : BaseDialogViewModel
 
                     if (csplit.Count() >= 2)
                     {
-                        var colorstring2 = csplit[1].Trim().Trim('"').Split(":");
+                        var colorParts = csplit[1].Trim().Trim('"').Split(":");
 
-                        if (colorstring2.Count() >= 2)
+                        if (colorParts.Count() >= 2)
                         {
                             // A non-colour style drops the span text but still keeps the tail and
                             // counts as tagged.
-                            if (colorstring2[0].Trim() == "color")
+                            if (colorParts[0].Trim() == "color")
                             {
-                                strList.Add(new TextModel(deststr, colorstring2[1].Trim().TrimEnd(';')));
+                                strList.Add(new TextModel(spanText, colorParts[1].Trim().TrimEnd(';')));
                             }
 
                             if (lastStart < (text.Count() - 1))

@@ -386,20 +386,20 @@ namespace StorageService.UICore.ViewModels.Settings
 
             await SetUseVirtualDriveAsync(IsUseDrive);
         }
-        private void LogoutClickAction(object? obj = null)
+        private void LogoutClickAction(object? parameter = null)
         {
-            if (LoginList?.Count <= 0 || obj is null) return;
+            if (LoginList?.Count <= 0 || parameter is null) return;
 
             // The command parameter is the row index as a string. Only "0" and "1" act, matching
             // the two login lines shown.
-            int cmdnum = int.Parse((string)obj);
+            int rowIndex = int.Parse((string)parameter);
 
-            if (cmdnum < 2 && cmdnum >= 0)
+            if (rowIndex < 2 && rowIndex >= 0)
             {
                 _loggerService?.NLOGEvent("basic", "loginset", "logoutpc");
                 // The key is read on the UI thread before the background task starts, so the task
                 // does not touch LoginList.
-                string clientkey = LoginList?[cmdnum].ClientKey!;
+                string clientkey = LoginList?[rowIndex].ClientKey!;
                 Task.Run(() =>
                 {
                     _pipeService?.KickOutOther(clientkey!);

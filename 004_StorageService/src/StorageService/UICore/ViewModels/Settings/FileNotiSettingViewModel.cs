@@ -117,12 +117,12 @@ namespace StorageService.UICore.ViewModels.Settings
             // Backing fields are assigned directly so the setters do not echo the loaded values
             // back through SetFileNotiSetting or log check events. If the result is null, the
             // current values are kept but still re-announced.
-            var _newNotiSetting = _pipeService.GetFileNotiSetting();
-            if (_newNotiSetting != null)
+            var newNotiSetting = _pipeService.GetFileNotiSetting();
+            if (newNotiSetting != null)
             {
-                fileUpdateNoti = _newNotiSetting.FileUpdateNoti;
-                lockUnlockNoti = _newNotiSetting.LockUnlockNoti;
-                inviteMemberNoti = _newNotiSetting.InviteMemberNoti;
+                fileUpdateNoti = newNotiSetting.FileUpdateNoti;
+                lockUnlockNoti = newNotiSetting.LockUnlockNoti;
+                inviteMemberNoti = newNotiSetting.InviteMemberNoti;
             }
 
             _loggerService.Information($"FileNotiSettingVM.Refresh: {this.FileUpdateNoti} | {this.LockUnlockNoti} | {this.InviteMemberNoti}");

@@ -233,13 +233,13 @@ namespace StorageService.UICore.ViewModels.Settings
                 // Backing fields are written directly so the property setters do not run. This
                 // avoids logging a select event, re-stripping the values and validating while the
                 // saved setting is being loaded.
-                var _proxySetting = connectSettingVM.ProxySetting;
+                var proxySetting = connectSettingVM.ProxySetting;
 
-                type = _proxySetting.ProxyType;
-                server = _proxySetting.ServerIp;
-                port = _proxySetting.ServerPort;
-                user = _proxySetting.UserId;
-                pwd = _proxySetting.Password;
+                type = proxySetting.ProxyType;
+                server = proxySetting.ServerIp;
+                port = proxySetting.ServerPort;
+                user = proxySetting.UserId;
+                pwd = proxySetting.Password;
 
                 IsCanSubmit = true;
                 // Fields now equal the saved setting, so this normally yields false. The messenger

@@ -153,9 +153,9 @@ namespace StorageService.UICore.ViewModels.SyncError
             // The event is logged even if the user then cancels the confirmation.
             _loggerService.NLOGEvent("syncfailedlist", "conflict", "deleteall");
 
-            var ds = Ioc.Default.GetRequiredService<IDialogService>();
+            var dialogService = Ioc.Default.GetRequiredService<IDialogService>();
             var wnd = GetWindowDelegate?.Invoke();
-            if (ds.Confirm(Properties.Resources.list_fail_crash_delete_all_alert, string.Empty, wnd) == true)
+            if (dialogService.Confirm(Properties.Resources.list_fail_crash_delete_all_alert, string.Empty, wnd) == true)
             {
                 _pipeService.RemoveAllSyncConflictList();
                 // Every conflict on the server is removed, so the count sent is the server total,

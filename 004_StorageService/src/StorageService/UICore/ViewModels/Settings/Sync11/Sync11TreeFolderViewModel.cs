@@ -264,9 +264,9 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
                 if (child.childNodes.HasValue && child.childNodes.Value.ValueKind != JsonValueKind.Null && child.childNodes.Value.ValueKind != JsonValueKind.Undefined)
                     children = child.childNodes.Value.GetRawText();
 
-                var c = new Sync11TreeFolderViewModel(child.folderNm, child.path, child.isSelected, child.hasChildNode, children);
-                c.isGroupFolder = isGroup;
-                ChildList.Add(c);
+                var childViewModel = new Sync11TreeFolderViewModel(child.folderNm, child.path, child.isSelected, child.hasChildNode, children);
+                childViewModel.isGroupFolder = isGroup;
+                ChildList.Add(childViewModel);
             }
         }
 
@@ -445,14 +445,14 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
         private Sync11TreeFolderViewModel ChangeLastPlaceHolderToChild(string folderName)
         {
             var parentChildren = ParentNode.ChildList;
-            var h = parentChildren[parentChildren.Count - 1];
+            var placeHolder = parentChildren[parentChildren.Count - 1];
 
-            h.FolderName = folderName;
+            placeHolder.FolderName = folderName;
             // The path is joined from the parent path here, as it is for loaded children.
-            h.fullPath = Path.Join(ParentNode.fullPath, folderName);
-            h.IsPlaceHolder = false;
+            placeHolder.fullPath = Path.Join(ParentNode.fullPath, folderName);
+            placeHolder.IsPlaceHolder = false;
 
-            return h;
+            return placeHolder;
         }
 
         /// <summary>
