@@ -52,8 +52,7 @@ namespace Services.PipeService
         {
             var pipeManager = new PipeManager();
             // Unlike removal, the key is sent raw and not as a JSON array.
-            var jsonStr = key;
-            pipeManager.Notify<object>("localeLocalFile", jsonStr);
+            pipeManager.Notify<object>("localeLocalFile", key);
         }
 
         public void GetSyncConflictList(int limit)
@@ -73,8 +72,7 @@ namespace Services.PipeService
             var pipeManager = new PipeManager();
             // The conflict key is sent raw, unlike RemoveSyncFailItem, which wraps its key in an
             // array.
-            string str = key;
-            pipeManager.Notify<object>("removeSyncConflictItem", str);
+            pipeManager.Notify<object>("removeSyncConflictItem", key);
         }
 
         public void RemoveAllSyncConflictList()

@@ -155,8 +155,7 @@ namespace StorageService.UICore.Comm
                     }
                     catch
                     {
-                        var errorNode = new Sync11TreeViewNodeError { ErrorMsg = jsonString };
-                        model.Detail = errorNode;
+                        model.Detail = new Sync11TreeViewNodeError { ErrorMsg = jsonString };
                     }
                 }
                 else
@@ -224,8 +223,7 @@ namespace StorageService.UICore.Comm
                 var rawText = root.GetProperty("detail").GetRawText();
                 try
                 {
-                    var faqLinks = JsonSerializer.Deserialize<List<FaqLinkItem>>(rawText, options) ?? new List<FaqLinkItem>();
-                    model.Detail = faqLinks;
+                    model.Detail = JsonSerializer.Deserialize<List<FaqLinkItem>>(rawText, options) ?? new List<FaqLinkItem>();
                 }
                 catch (Exception)
                 {

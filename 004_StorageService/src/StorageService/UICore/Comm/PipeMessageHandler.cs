@@ -98,12 +98,12 @@ public class PipeMessageHandler : INPipeMessageHandler
             // Resolving the view model here creates it, if the container has not already, so it
             // can register for the message sent next. The same pattern is used by the other Ioc
             // lookups whose results go unused.
-            var settingViewModel = Ioc.Default.GetService<SettingsViewModel>();
+            Ioc.Default.GetService<SettingsViewModel>();
             WeakReferenceMessenger.Default.Send((SettingTabModel)receiveMessage.Detail);
         }
         else if (receiveMessage?.Action == "setNoticeList" && receiveMessage.Detail != null)
         {
-            NoticeViewModel? noticeViewModel = Ioc.Default.GetService<NoticeViewModel>();
+            Ioc.Default.GetService<NoticeViewModel>();
             WeakReferenceMessenger.Default.Send((List<NoticeModel>)receiveMessage.Detail);
         }
         else if (receiveMessage?.Action == "handleWindowsDisplay" && receiveMessage.Detail != null)
@@ -154,7 +154,7 @@ public class PipeMessageHandler : INPipeMessageHandler
         {
             if (receiveMessage.Detail != null)
             {
-                NoticeViewModel? noticeViewModel = Ioc.Default.GetService<NoticeViewModel>();
+                Ioc.Default.GetService<NoticeViewModel>();
                 WeakReferenceMessenger.Default.Send((NoticeDetailModel)receiveMessage.Detail);
             }
         }
@@ -162,7 +162,7 @@ public class PipeMessageHandler : INPipeMessageHandler
         {
             if (receiveMessage.Detail != null)
             {
-                NoticeViewModel? noticeViewModel = Ioc.Default.GetService<NoticeViewModel>();
+                Ioc.Default.GetService<NoticeViewModel>();
                 WeakReferenceMessenger.Default.Send((NoticeAlertModel)receiveMessage.Detail);
             }
         }
@@ -233,8 +233,7 @@ public class PipeMessageHandler : INPipeMessageHandler
                 // created here, and creating it is taken to load the list.
                 if (Sync11ViewModel.IsCreated)
                 {
-                    Sync11RefreshList item = new();
-                    WeakReferenceMessenger.Default.Send(item);
+                    WeakReferenceMessenger.Default.Send(new Sync11RefreshList());
                 }
                 else
                 {
@@ -256,7 +255,7 @@ public class PipeMessageHandler : INPipeMessageHandler
         }
         else if (receiveMessage?.Action == "setConditionalAccessPolicy" && receiveMessage.Detail != null)
         {
-            var conditionalAccessPolicyViewModel = Ioc.Default.GetService<ConditionalAccessPolicyViewModel>();
+            Ioc.Default.GetService<ConditionalAccessPolicyViewModel>();
             WeakReferenceMessenger.Default.Send((ConditionalAccessPolicyModel)receiveMessage.Detail);
         }
         else if (receiveMessage?.Action == "showWindow" && receiveMessage.Detail != null)
@@ -276,32 +275,30 @@ public class PipeMessageHandler : INPipeMessageHandler
         }
         else if (receiveMessage?.Action == "refreshTraySettingContextMenuResponse" && receiveMessage.Detail != null)
         {
-                var detail =(global::Models.TraySettingContextMenuModel)receiveMessage.Detail;
-                WeakReferenceMessenger.Default.Send(detail);
+            WeakReferenceMessenger.Default.Send((global::Models.TraySettingContextMenuModel)receiveMessage.Detail);
         }
         else if (receiveMessage?.Action == "notifyNetworkChanged"
             && receiveMessage.Detail != null)
         {
-            global::Models.NetworkModel networkModel = (global::Models.NetworkModel)receiveMessage.Detail;
-            WeakReferenceMessenger.Default.Send(networkModel);
+            WeakReferenceMessenger.Default.Send((global::Models.NetworkModel)receiveMessage.Detail);
         }
         else if (receiveMessage?.Action == "setDomainAcl"
             && receiveMessage.Detail != null)
         {
-            var conditionalAccessPolicyViewModel = Ioc.Default.GetService<ConditionalAccessPolicyViewModel>();
+            Ioc.Default.GetService<ConditionalAccessPolicyViewModel>();
             WeakReferenceMessenger.Default.Send((DomainAclModel)receiveMessage.Detail);
 
         }
         else if (receiveMessage?.Action == PipeActionString.NotiProxyChanged)
         {
-            var service = Ioc.Default.GetService<SystemProxyServices>();
+            Ioc.Default.GetService<SystemProxyServices>();
             // Detail is not checked for null on this action, so the notice may carry a null model.
             WeakReferenceMessenger.Default.Send(new NotiSystemProxyChanged((SystemProxyModel)receiveMessage.Detail));
         }
         else if (receiveMessage?.Action == PipeActionString.NotiProxyAuthenticateFail
             && receiveMessage.Detail != null)
         {
-            var service = Ioc.Default.GetService<SystemProxyServices>();
+            Ioc.Default.GetService<SystemProxyServices>();
             WeakReferenceMessenger.Default.Send(new NotiAuthenticationFail((SystemProxyModel)receiveMessage.Detail));
 
         }

@@ -93,8 +93,7 @@ namespace StorageService.UICore.ViewModels.Settings
         public virtual async Task Initialize()
         {
             // Uses `await` on a null-conditional call, so a null pipe service would throw here.
-            var proxySetting = await _pipeService?.GetProxySetting();
-            ProxySetting = proxySetting;
+            ProxySetting = await _pipeService?.GetProxySetting();
             if (ProxySetting != null)
             {
                 IsNotUseProxyChecked = ProxySetting.NotUseProxy;
@@ -236,8 +235,7 @@ namespace StorageService.UICore.ViewModels.Settings
                         // UseInputAuthInfo true means the entered credentials were rejected. The
                         // user gets an error and the mode resets to No proxy instead of another
                         // prompt.
-                        var iError = useInputAuthInfo;
-                        if (iError)
+                        if (useInputAuthInfo)
                         {
                             _dialogService?.Alert(Resources.hybrid_proxy_failuserpass_title, Resources.hybrid_proxy_failuserpass, _settingParent, hasCloseButton: true);
                             IsNotUseProxyChecked = true;

@@ -58,8 +58,7 @@ namespace StorageService.UICore.ViewModels.Settings
                 SetProperty(ref type, value, true);
                 IsCanSubmit = true;
                 
-                bool anyChanged = IsAnyProxyInfoChanged();
-                IsManualProxyInfoChanged = anyChanged;
+                IsManualProxyInfoChanged = IsAnyProxyInfoChanged();
                 
                 // Any value other than "HTTP/HTTPS" is logged as socks.
                 if (value == "HTTP/HTTPS")
@@ -90,8 +89,7 @@ namespace StorageService.UICore.ViewModels.Settings
                 SetProperty(ref server, ServerRegex().Replace(value, ""), true);
                 IsCanSubmit = true;
                 
-                bool anyChanged = IsAnyProxyInfoChanged();
-                IsManualProxyInfoChanged = anyChanged;
+                IsManualProxyInfoChanged = IsAnyProxyInfoChanged();
             }
         }
 
@@ -121,8 +119,7 @@ namespace StorageService.UICore.ViewModels.Settings
 
                 IsCanSubmit = true;
                 
-                bool anyChanged = IsAnyProxyInfoChanged();
-                IsManualProxyInfoChanged = anyChanged;
+                IsManualProxyInfoChanged = IsAnyProxyInfoChanged();
             }
         }
 
@@ -137,8 +134,7 @@ namespace StorageService.UICore.ViewModels.Settings
                 SetProperty(ref user, value, true);
                 IsCanSubmit = true;
                 
-                bool anyChanged = IsAnyProxyInfoChanged();
-                IsManualProxyInfoChanged = anyChanged;
+                IsManualProxyInfoChanged = IsAnyProxyInfoChanged();
             }
         }
 
@@ -153,8 +149,7 @@ namespace StorageService.UICore.ViewModels.Settings
                 SetProperty(ref pwd, value, true);
                 IsCanSubmit = true;
                 
-                bool anyChanged = IsAnyProxyInfoChanged();
-                IsManualProxyInfoChanged = anyChanged;
+                IsManualProxyInfoChanged = IsAnyProxyInfoChanged();
             }
         }
 

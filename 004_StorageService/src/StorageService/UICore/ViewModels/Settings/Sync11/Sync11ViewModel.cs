@@ -188,11 +188,10 @@ public partial class Sync11ViewModel : BaseViewModel
                 RefixCountCfg = totalFormat[..i];
 
                 // Extract text after "$A$" (skipping the "$A$" literal string)
-                var suffix = totalFormat;
                 // The marker is assumed to be exactly three characters; a format ending right
                 // after a shorter marker would put the index past the end and throw.
                 var index = i + 3; // "$A$".Length == 3
-                SuffixCountCfg = suffix[index..];
+                SuffixCountCfg = totalFormat[index..];
                 return;
             }
         }
