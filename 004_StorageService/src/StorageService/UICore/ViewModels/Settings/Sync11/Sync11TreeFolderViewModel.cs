@@ -166,7 +166,7 @@ namespace StorageService.UICore.ViewModels.Settings.Sync11
                     // synchronously.
                     Sync11TreeViewNode treeModel = await Task.Run(() =>
                     {
-                        return (Sync11TreeViewNode)_pipeService.GetRootTree();
+                        return _pipeService.GetRootTree();
                     });
 
                     //Error
