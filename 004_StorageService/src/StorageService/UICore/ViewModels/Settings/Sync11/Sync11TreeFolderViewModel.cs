@@ -4,10 +4,8 @@ using StorageService.UICore.Common;
 using StorageService.UICore.Models;
 using StorageService.UICore.Properties;
 using StorageService.UICore.Services.Interface;
-using StorageService.UICore.Common;
 using System.Collections.ObjectModel;
 using System.Text.Json;
-using StorageService.UICore.Models;
 using System.Text.RegularExpressions;
 
 namespace StorageService.UICore.ViewModels.Settings.Sync11
