@@ -17,7 +17,6 @@ using System.Windows.Media;
 namespace StorageService.UICore.ViewModels.Settings
 {
     /// <summary>
-    /// 标签：LOGIC MOD（手动代理配置交互）
     /// 用于输入和校验手动代理的 IP、端口和认证信息。
     /// </summary>
     public partial class ManuallySettingsViewModel : ObservableValidator
@@ -276,7 +275,6 @@ namespace StorageService.UICore.ViewModels.Settings
         }
 
         /// <summary>
-        /// 标签：DATA PATH（提交代理配置）
         /// 将用户界面的代理配置参数提交给 ProxyPipeService，连接成功后应用代理。
         /// </summary>
         private void Submit()
