@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.Messaging;
 using StorageService.UICore.Models;
 using CalriRen.NLogger;
-using models = global::Models;
+using RootModels = global::Models;
 using System.Windows;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using StorageService.UICore.ViewModels.Dialogs;
@@ -138,7 +138,7 @@ namespace StorageService.UICore.ViewModels.SyncError
                 {
                     this._pipeService.RemoveSyncFailItem(item.Key);
                     // Other views adjust their totals by this count.
-                    WeakReferenceMessenger.Default.Send(new models::DeleteFailConflictItemModel() { DeleteCount = 1 });
+                    WeakReferenceMessenger.Default.Send(new RootModels::DeleteFailConflictItemModel() { DeleteCount = 1 });
                     
                     SyncFailItemList?.Remove(item);
                     _syncFailExisted.Remove(item.Key);
@@ -167,7 +167,7 @@ namespace StorageService.UICore.ViewModels.SyncError
 
                 // Reads the count before clearing, so it reports how many loaded entries were
                 // removed.
-                WeakReferenceMessenger.Default.Send(new models::DeleteFailConflictItemModel() { DeleteCount = SyncFailItemList.Count });
+                WeakReferenceMessenger.Default.Send(new RootModels::DeleteFailConflictItemModel() { DeleteCount = SyncFailItemList.Count });
                 ClearSyncFailList();
             }
         }
