@@ -22,9 +22,9 @@ namespace Services.PipeService
         {
             // Expects exactly two comma-separated ids, as in "a,b"; fewer than two throws
             // IndexOutOfRangeException, and any extra ids are ignored.
-            var arr = callbackIds.Split(','); // callbackId,unusedCallbackId
+            var ids = callbackIds.Split(','); // callbackId,unusedCallbackId
             var pipeManager = new PipeManager();
-            var content = new MessageDlgCallbackModel() {CallbackId = arr[0], UnusedCallbackId = arr[1]};
+            var content = new MessageDlgCallbackModel() {CallbackId = ids[0], UnusedCallbackId = ids[1]};
             pipeManager.Notify("executeMessageDlgCallback", content);
         }
     }
